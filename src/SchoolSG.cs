@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class SchoolSG : IShaderGenerator
+{
+    /// <summary>
+    /// Nothing in the shown provider chooses this generator.
+    /// </summary>
+    public void SetShader(Material m)
+    {
+        Shader s = Shader.Find("Custom/school");
+        m.shader = s;
+    }
+}
