@@ -128,8 +128,9 @@ public class ExpHandler : MonoBehaviour
     }
     public string LvlToTitle(int lvl)
     {
-        // Title index is level minus one, capped at the last name.
-        string title = levelNames[Mathf.Min(lvl - 1, levelNames.Length - 1)];
+        // levelNames[0] is an empty placeholder, so the title index is the level itself, capped at the
+        // last name.
+        string title = levelNames[Mathf.Min(lvl, levelNames.Length - 1)];
         return title;
     }
     /// <summary>

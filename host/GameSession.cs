@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// One run of the game: registers the scenes, runs the frame loop and turns typed commands into touches,
+/// clicks and key presses. The tests drive the game through the same class.
+/// </summary>
+public sealed class GameSession
+{
+    readonly TextWriter output;
+
+    /// <summary>Real milliseconds slept after each frame, so that server replies can arrive while game time runs.</summary>
+    public int RealMillisecondsPerFrame = 4;
+
+    public GameSession(TextWriter output)
+    {
+        this.output = output;
+    }
+
+    public bool Ended { get { return EngineLoop.QuitRequested; } }
+
+    public void Start()
+    {
+        EngineLoop.Reset();
+        EngineLoop.Output = output.WriteLine;
+        EngineLoop.RegisterScene("MainMenu", MainMenuScene.Build);
+        EngineLoop.LoadScene("MainMenu");
+        Frame();
+    }
+
+    public void Stop()
+    {
+        EngineLoop.Reset();
+    }
+
+    /// <summary>Runs one typed command; what it shows is written to the output.</summary>
+    public void Execute(string line)
+    {
+        string[] words = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return;
+        string command = words[0].ToLowerInvariant();
+        try
+        {
+            switch (command)
+            {
+                case "wait": Wait(Number(words, 1)); break;
+                case "click": Click(Arg(words, 1), words.Length > 2 ? Number(words, 2) : 0); break;
+                case "type": Type(Arg(words, 1), line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2) ?? ""); break;
+                case "toggle": Click(Arg(words, 1), 0); break;
+                case "tap": Tap(new Vector2(Number(words, 1), Number(words, 2))); break;
+                case "drag": Drag(new Vector2(Number(words, 1), Number(words, 2)), new Vector2(Number(words, 3), Number(words, 4))); break;
+                case "key": Key(Arg(words, 1)); break;
+                case "scroll": Input.SimulateAxis("Mouse ScrollWheel", Number(words, 1)); Frame(); break;
+                case "screen": output.Write(ScreenPrinter.Print()); break;
+                case "quit": Application.Quit(); break;
+                default: output.WriteLine("unknown command: " + command); break;
+            }
+        }
+        catch (ArgumentException e)
+        {
+            output.WriteLine(e.Message);
+        }
+    }
+
+    static string Arg(string[] words, int i)
+    {
+        if (i >= words.Length) throw new ArgumentException("missing argument");
+        return words[i];
+    }
+
+    static float Number(string[] words, int i)
+    {
+        if (!float.TryParse(Arg(words, i), NumberStyles.Float, CultureInfo.InvariantCulture, out float value))
+            throw new ArgumentException("not a number: " + words[i]);
+        return value;
+    }
+
+    public void Frame()
+    {
+        EngineLoop.Frame();
+        if (RealMillisecondsPerFrame > 0) Thread.Sleep(RealMillisecondsPerFrame);
+    }
+
+    public void Wait(float seconds)
+    {
+        int frames = Math.Max(1, (int)Math.Round(seconds / EngineLoop.FrameTime));
+        for (int i = 0; i < frames && !Ended; i++) Frame();
+    }
+
+    GameObject Find(string name)
+    {
+        GameObject go = ScreenPrinter.Find(name);
+        if (go == null) throw new ArgumentException("nothing named " + name + " is on screen");
+        return go;
+    }
+
+    static PointerEventData Pointer(Vector2 position)
+    {
+        return new PointerEventData(EventSystem.current) { position = position, pressPosition = position, clickCount = 1 };
+    }
+
+    /// <summary>Pointer down, up and click on the object (and its first handler above it), holding for the given seconds.</summary>
+    public void Click(string name, float holdSeconds)
+    {
+        GameObject target = Find(name);
+        PointerEventData data = Pointer(Vector2.zero);
+        ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler);
+        if (holdSeconds > 0) Wait(holdSeconds);
+        ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerClickHandler);
+        Frame();
+    }
+
+    public void Type(string name, string text)
+    {
+        InputField field = Find(name).GetComponent<InputField>();
+        if (field == null) throw new ArgumentException(name + " is not an input field");
+        field.text = text;
+        Frame();
+    }
+
+    public void Key(string key)
+    {
+        if (!Enum.TryParse(key, true, out KeyCode code)) throw new ArgumentException("unknown key: " + key);
+        Input.SimulateKeyDown(code);
+        Frame();
+    }
+
+    static Touch TouchAt(Vector2 position, Vector2 delta, TouchPhase phase)
+    {
+        return new Touch { fingerId = 0, position = position, deltaPosition = delta, phase = phase, tapCount = 1, deltaTime = EngineLoop.FrameTime };
+    }
+
+    /// <summary>A finger down for one frame and lifted in the next.</summary>
+    public void Tap(Vector2 position)
+    {
+        Input.SimulateTouches(TouchAt(position, Vector2.zero, TouchPhase.Began));
+        Frame();
+        Input.SimulateTouches(TouchAt(position, Vector2.zero, TouchPhase.Ended));
+        Frame();
+        Frame();
+    }
+
+    /// <summary>A finger put down, moved in even steps over a third of a second, and lifted.</summary>
+    public void Drag(Vector2 from, Vector2 to)
+    {
+        const int steps = 10;
+        Input.SimulateTouches(TouchAt(from, Vector2.zero, TouchPhase.Began));
+        Frame();
+        Vector2 last = from;
+        for (int i = 1; i <= steps; i++)
+        {
+            Vector2 p = Vector2.Lerp(from, to, (float)i / steps);
+            Input.SimulateTouches(TouchAt(p, p - last, TouchPhase.Moved));
+            Frame();
+            last = p;
+        }
+        Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
+        Frame();
+        Frame();
+    }
+}

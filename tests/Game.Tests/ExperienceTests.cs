@@ -1,0 +1,47 @@
+using Xunit;
+
+/// <summary>J24: experience and level shown in the menu's progress display.</summary>
+public class ExperienceTests
+{
+    [Fact]
+    public void SolvedExerciseAddsExperienceThatIsSavedAndShown()
+    {
+        using (TestGame game = new TestGame())
+        {
+            Assert.Contains("LevelTitle: \"Laboratory Rat\"", game.Screen());
+            Assert.Contains("LevelNumber: \"Lvl: 1\"", game.Screen());
+
+            TestGame.Find<ExpHandler>().ExpCalculator(1);
+            game.Do("wait 6");
+            string screen = game.Screen();
+            Assert.Contains("LevelTitle: \"Pinky\"", screen);
+            Assert.Contains("LevelNumber: \"Lvl: 2\"", screen);
+            Assert.Contains("LevelPercent: \"0%\"", screen);
+
+            game.Restart();
+            Assert.Contains("LevelNumber: \"Lvl: 2\"", game.Screen());
+            game.AssertNoScriptErrors();
+        }
+    }
+
+    [Fact]
+    public void PercentageIsTheShareOfTheCurrentLevelAndClearResetsIt()
+    {
+        using (TestGame game = new TestGame())
+        {
+            UnityEngine.PlayerPrefs.SetInt("totalexp_expDataSlot", 150);
+            UnityEngine.PlayerPrefs.Save();
+            game.Restart();
+            Assert.Contains("LevelPercent: \"25%\"", game.Screen());
+
+            TestGame.Find<ExpHandler>().Clearexp();
+            Assert.Contains("LevelPercent: \"0%\"", game.Screen());
+            Assert.Contains("LevelNumber: \"Lvl: 1\"", game.Screen());
+
+            UnityEngine.PlayerPrefs.SetInt("totalexp_expDataSlot", 19000);
+            UnityEngine.PlayerPrefs.Save();
+            game.Restart();
+            Assert.Contains("LevelNumber: \"Lvl: 20 (max)\"", game.Screen());
+        }
+    }
+}
