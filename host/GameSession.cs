@@ -33,6 +33,7 @@ public sealed class GameSession
         EngineLoop.RegisterScene("MainMenu", MainMenuScene.Build);
         EngineLoop.LoadScene("MainMenu");
         Frame();
+        Frame();
     }
 
     public void Stop()
@@ -51,13 +52,14 @@ public sealed class GameSession
             switch (command)
             {
                 case "wait": Wait(Number(words, 1)); break;
-                case "click": Click(Arg(words, 1), words.Length > 2 ? Number(words, 2) : 0); break;
+                case "click": ClickCommand(words); break;
                 case "type": Type(Arg(words, 1), line.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries).ElementAtOrDefault(2) ?? ""); break;
                 case "toggle": Click(Arg(words, 1), 0); break;
                 case "tap": Tap(new Vector2(Number(words, 1), Number(words, 2))); break;
                 case "drag": Drag(new Vector2(Number(words, 1), Number(words, 2)), new Vector2(Number(words, 3), Number(words, 4))); break;
                 case "key": Key(Arg(words, 1)); break;
                 case "scroll": Input.SimulateAxis("Mouse ScrollWheel", Number(words, 1)); Frame(); break;
+                case "scan": Scan(Arg(words, 1)); break;
                 case "screen": output.Write(ScreenPrinter.Print()); break;
                 case "quit": Application.Quit(); break;
                 default: output.WriteLine("unknown command: " + command); break;
@@ -104,6 +106,31 @@ public sealed class GameSession
     static PointerEventData Pointer(Vector2 position)
     {
         return new PointerEventData(EventSystem.current) { position = position, pressPosition = position, clickCount = 1 };
+    }
+
+    /// <summary>"click NAME [S]": a UI object by name, or a button that OnGUI drew, by its label (which may have spaces).</summary>
+    void ClickCommand(string[] words)
+    {
+        float hold = 0;
+        int end = words.Length;
+        if (end > 2 && float.TryParse(words[end - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out hold)) end--;
+        else hold = 0;
+        string name = string.Join(" ", words, 1, Math.Max(0, end - 1));
+        if (ScreenPrinter.Find(name) == null && GUI.Drawn.Any(g => g.Kind == "Button" && g.Text == name))
+        {
+            GUI.Click(name);
+            Frame();
+            return;
+        }
+        Click(Arg(words, 1) == name ? name : Arg(words, 1), hold);
+    }
+
+    /// <summary>Shows a code to the running code scanners.</summary>
+    public void Scan(string code)
+    {
+        bool seen = QRCodeDecodeController.ShowCode(code) | EasyCodeScanner.ShowCode(code);
+        if (!seen) output.WriteLine("no scanner is running");
+        Frame();
     }
 
     /// <summary>Pointer down, up and click on the object (and its first handler above it), holding for the given seconds.</summary>

@@ -210,7 +210,7 @@ public class DescriptionPanel : MonoBehaviour
                         // Images wider than the screen are scaled down, keeping their aspect
                         // ratio. For example, 2000x1000 on a 1000-wide screen becomes 1000x500.
                         if (texture.width > Screen.width)
-                            TextureScale.Bilinear(texture, Screen.width, Screen.width * texture.height / texture.width);
+                            GPUTextureScale.scale(texture, Screen.width, Screen.width * texture.height / texture.width);
 
                         // Pixels per unit grows with the screen-to-container width ratio times 75,
                         // so the image size follows the panel width.

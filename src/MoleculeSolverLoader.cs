@@ -23,7 +23,7 @@ public class MoleculeSolverLoader : MonoBehaviour
     public Sink sinkPrefab;
     public LinearBond singleBondPrefab;
     public LegacyElectron electronPrefab;
-    public MeshCloud object3DPrefab;
+    public CloudMeshCollider object3DPrefab;
 
     public UIRoot uiRoot;
 
@@ -378,7 +378,7 @@ public class MoleculeSolverLoader : MonoBehaviour
 
     public void CreateObject3D(Object3DDescriptor object3D)
     {
-        MeshCloud cloudSimple = Instantiate(object3DPrefab) as MeshCloud;
+        CloudMeshCollider cloudSimple = Instantiate(object3DPrefab) as CloudMeshCollider;
         cloudSimple.transform.SetParent(transform);
         cloudSimple.transform.localScale = Vector3.one;
         cloudSimple.SetMesh(object3D);

@@ -137,7 +137,15 @@ namespace Data
 		}
 		// MARK: - Download
 		public void LoadLocalDemoExercises() {
-			
+			string langCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+			// The bundled demo tree loads synchronously, so there is no request to keep for aborting.
+			ExerciseFolderProvider.FetchLocalDemoExerciseGroup (langCode, (ex, ef) =>
+			{
+				if (ex == null && ef != null)
+				{
+					MergeWithRoot (ef);
+				}
+			});
 		}
 
 		public void DownloadMyExercisesFromServer()

@@ -8,6 +8,7 @@ public class ExperienceTests
     {
         using (TestGame game = new TestGame())
         {
+            game.Do("click OfflineButton");
             Assert.Contains("LevelTitle: \"Laboratory Rat\"", game.Screen());
             Assert.Contains("LevelNumber: \"Lvl: 1\"", game.Screen());
 
@@ -19,6 +20,7 @@ public class ExperienceTests
             Assert.Contains("LevelPercent: \"0%\"", screen);
 
             game.Restart();
+            game.Do("click OfflineButton");
             Assert.Contains("LevelNumber: \"Lvl: 2\"", game.Screen());
             game.AssertNoScriptErrors();
         }
@@ -32,6 +34,7 @@ public class ExperienceTests
             UnityEngine.PlayerPrefs.SetInt("totalexp_expDataSlot", 150);
             UnityEngine.PlayerPrefs.Save();
             game.Restart();
+            game.Do("click OfflineButton");
             Assert.Contains("LevelPercent: \"25%\"", game.Screen());
 
             TestGame.Find<ExpHandler>().Clearexp();
@@ -41,6 +44,7 @@ public class ExperienceTests
             UnityEngine.PlayerPrefs.SetInt("totalexp_expDataSlot", 19000);
             UnityEngine.PlayerPrefs.Save();
             game.Restart();
+            game.Do("click OfflineButton");
             Assert.Contains("LevelNumber: \"Lvl: 20 (max)\"", game.Screen());
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -24,8 +25,20 @@ public sealed class TestGame : IDisposable
 
     void Start()
     {
+        ResetStatics();
         Session = new GameSession(Output) { RealMillisecondsPerFrame = 0 };
         Session.Start();
+    }
+
+    /// <summary>
+    /// A new program starts with fresh static state: the start screen flag is set again and the lazily made
+    /// instances are made anew from the saved data.
+    /// </summary>
+    static void ResetStatics()
+    {
+        MainMenu.showStart = true;
+        foreach (Type type in new[] { typeof(Preferences), typeof(ServerList), typeof(SmartLocalization.LanguageManager), typeof(Elements), typeof(FacebookInterop) })
+            type.GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
     }
 
     /// <summary>Ends this run and starts the program again on the same saved data.</summary>

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// An electron that an exercise places as a 3D object, shown with its label.
+/// </summary>
+public class LegacyElectron : MonoBehaviour
+{
+    public TextMesh label;
+
+    private Object3DDescriptor descriptor;
+
+    public void SetDescriptor(Object3DDescriptor descriptor)
+    {
+        this.descriptor = descriptor;
+        gameObject.name = "Electron3D_" + descriptor.id;
+        if (label != null)
+        {
+            label.text = descriptor.label;
+        }
+    }
+}
