@@ -31,6 +31,7 @@ public sealed class GameSession
         EngineLoop.Reset();
         EngineLoop.Output = output.WriteLine;
         EngineLoop.RegisterScene("MainMenu", MainMenuScene.Build);
+        EngineLoop.RegisterScene("MoleculeSolver", MoleculeSolverScene.Build);
         EngineLoop.LoadScene("MainMenu");
         Frame();
         Frame();
@@ -57,6 +58,7 @@ public sealed class GameSession
                 case "toggle": Click(Arg(words, 1), 0); break;
                 case "tap": Tap(new Vector2(Number(words, 1), Number(words, 2))); break;
                 case "drag": Drag(new Vector2(Number(words, 1), Number(words, 2)), new Vector2(Number(words, 3), Number(words, 4))); break;
+                case "dragcard": DragCard(Arg(words, 1), new Vector2(Number(words, 2), Number(words, 3))); break;
                 case "key": Key(Arg(words, 1)); break;
                 case "scroll": Input.SimulateAxis("Mouse ScrollWheel", Number(words, 1)); Frame(); break;
                 case "scan": Scan(Arg(words, 1)); break;
@@ -190,6 +192,50 @@ public sealed class GameSession
             last = p;
         }
         Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
+        Frame();
+        Frame();
+    }
+
+    /// <summary>
+    /// Drags a card sideways out of its panel, then on to the screen point, and lets go: the card gets the
+    /// drag events, its panel the pointer's exit, and the finger's touches go on to the 3D scene.
+    /// </summary>
+    public void DragCard(string name, Vector2 to)
+    {
+        GameObject card = Find(name);
+        DraggableCard draggable = card.GetComponent<DraggableCard>();
+        if (draggable == null) throw new ArgumentException(name + " is not a card");
+        Vector2 from = new Vector2(Screen.width * 0.15f, Screen.height / 2f);
+        PointerEventData data = Pointer(from);
+        Input.SimulateTouches(TouchAt(from, Vector2.zero, TouchPhase.Began));
+        ExecuteEvents.Execute(card, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(card, data, ExecuteEvents.initializePotentialDrag);
+        Frame();
+        Vector2 last = from;
+        for (int i = 1; i <= 2; i++)
+        {
+            Vector2 p = from + new Vector2(40 * i, 0);
+            data.delta = p - last;
+            data.position = p;
+            if (i == 1) ExecuteEvents.Execute(card, data, ExecuteEvents.beginDragHandler);
+            ExecuteEvents.Execute(card, data, ExecuteEvents.dragHandler);
+            if (i == 2 && draggable.parentBox != null) ExecuteEvents.Execute(draggable.parentBox.gameObject, data, ExecuteEvents.pointerExitHandler);
+            Input.SimulateTouches(TouchAt(p, p - last, TouchPhase.Moved));
+            Frame();
+            last = p;
+        }
+        Vector2 start = last;
+        const int steps = 20;
+        for (int i = 1; i <= steps; i++)
+        {
+            Vector2 p = Vector2.Lerp(start, to, (float)i / steps);
+            Input.SimulateTouches(TouchAt(p, p - last, TouchPhase.Moved));
+            Frame();
+            last = p;
+        }
+        data.position = to;
+        Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
+        ExecuteEvents.Execute(card, data, ExecuteEvents.endDragHandler);
         Frame();
         Frame();
     }

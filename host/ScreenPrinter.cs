@@ -82,7 +82,7 @@ public static class ScreenPrinter
     static bool IsCaption(GameObject go)
     {
         Transform parent = go.transform.parent;
-        return parent != null && (parent.GetComponent<Button>() != null || parent.GetComponent<Toggle>() != null)
+        return parent != null && (parent.GetComponent<Button>() != null || parent.GetComponent<Toggle>() != null || parent.GetComponent<DraggableCard>() != null)
             && parent.GetComponentsInChildren<Text>().FirstOrDefault(t => t.gameObject != parent.gameObject)?.gameObject == go;
     }
 
@@ -99,6 +99,7 @@ public static class ScreenPrinter
         if (slider != null) return string.Format(CultureInfo.InvariantCulture, ": slider {0:0.##} of {1:0.##}..{2:0.##}", slider.value, slider.minValue, slider.maxValue);
         Text text = go.GetComponent<Text>();
         if (text != null) return IsCaption(go) ? null : ": \"" + Escape(text.text) + "\"";
+        if (go.GetComponent<DraggableCard>() != null) return ": card" + Caption(go);
         if (go.GetComponent<EventTrigger>() != null || go.GetComponents<IPointerClickHandler>().Length > 0) return ": clickable" + Sprite(go);
         if (go.GetComponent<Image>()?.sprite != null) return ":" + Sprite(go);
         return null;
@@ -113,6 +114,19 @@ public static class ScreenPrinter
     static string Describe3D(GameObject go)
     {
         if (go.GetComponent<Collider>() == null) return null;
+        string kind;
+        Atom atom = go.GetComponent<Atom>();
+        Sink sink = go.GetComponent<Sink>();
+        LinearBond bond = go.GetComponent<LinearBond>();
+        ElectronSink electronSlot = go.GetComponent<ElectronSink>();
+        if (atom != null) kind = "atom " + atom.Descriptor?.label + (atom.label.color == atom.incorrectLabelColor ? " (wrong)" : "");
+        else if (sink != null) kind = "slot " + sink.Descriptor?.label + (sink.IsFull ? " (full)" : " (empty)");
+        else if (bond != null) kind = "bond of order " + go.transform.childCount + (bond.Interactive ? ", tappable" : "");
+        else if (electronSlot != null) kind = "electron slot" + (electronSlot.IsFull ? " (full)" : " (empty)");
+        else if (go.GetComponent<Electron>() != null) kind = "electron";
+        else if (go.GetComponent<ElectronBondCreateBtn>() != null) kind = "create bond button";
+        else if (go.GetComponent<LegacyElectron>() != null) kind = "electron " + go.GetComponent<LegacyElectron>().label.text;
+        else kind = "object";
         Camera camera = Camera.main;
         string at = "";
         if (camera != null)
@@ -120,7 +134,6 @@ public static class ScreenPrinter
             Vector3 p = camera.WorldToScreenPoint(go.transform.position);
             at = p.z > 0 ? string.Format(CultureInfo.InvariantCulture, " at {0:0} {1:0}", p.x, p.y) : " behind the camera";
         }
-        string labels = string.Join(" ", go.GetComponentsInChildren<TextMesh>().Where(t => t.text.Length > 0).Select(t => t.text));
-        return ":" + at + (labels.Length > 0 ? " \"" + labels + "\"" : "");
+        return ": " + kind + at;
     }
 }

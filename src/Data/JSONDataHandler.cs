@@ -143,7 +143,9 @@ namespace Data
 			{
 				if (ex == null && ef != null)
 				{
+					// The tree read from the bundled file comes without parent links, as in Awake.
 					MergeWithRoot (ef);
+					PropagateParent ();
 				}
 			});
 		}

@@ -43,8 +43,11 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the engine's state, as a fresh start of the program.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToList())
-                if (go.transform.parent == null && !go.destroyed) DestroyNow(go);
+            // The scene's objects go first, as when a scene unloads, then those kept across scenes; objects made
+            // while destroying are destroyed too.
+            for (int pass = 0; pass < 4 && objects.Any(g => !g.destroyed); pass++)
+                foreach (GameObject go in objects.OrderBy(g => g.dontDestroyOnLoad).ToList())
+                    if (go.transform.parent == null && !go.destroyed) DestroyNow(go);
             objects.Clear();
             behaviours.Clear();
             destroyQueue.Clear();
