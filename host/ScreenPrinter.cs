@@ -100,7 +100,8 @@ public static class ScreenPrinter
         Text text = go.GetComponent<Text>();
         if (text != null) return IsCaption(go) ? null : ": \"" + Escape(text.text) + "\"";
         if (go.GetComponent<DraggableCard>() != null) return ": card" + Caption(go);
-        if (go.GetComponent<EventTrigger>() != null || go.GetComponents<IPointerClickHandler>().Length > 0) return ": clickable" + Sprite(go);
+        if (go.GetComponent<EventTrigger>() != null || go.GetComponents<IPointerClickHandler>().Length > 0)
+            return ": clickable" + (go.GetComponent<Image>()?.color.a < 0.5f ? ", greyed" : "") + Sprite(go);
         if (go.GetComponent<Image>()?.sprite != null) return ":" + Sprite(go);
         return null;
     }
@@ -108,7 +109,9 @@ public static class ScreenPrinter
     static string Sprite(GameObject go)
     {
         Image image = go.GetComponent<Image>();
-        return image != null && image.sprite != null ? " [" + image.sprite.name + "]" : "";
+        if (image == null || image.sprite == null) return "";
+        Texture2D texture = image.sprite.texture;
+        return " [" + (image.sprite.name.Length > 0 ? image.sprite.name : "image " + texture.width + "x" + texture.height) + "]";
     }
 
     static string Describe3D(GameObject go)

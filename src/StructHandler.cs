@@ -289,6 +289,20 @@ public class StructHandler : MonoBehaviour
             it.Value.Clear();
         }
 
+        // The atoms leave their roots first, so that moving a root to its new barycenter leaves them in place.
+        foreach (GameObject root in structs.Values)
+        {
+            List<Transform> children = new List<Transform>();
+            foreach (Transform child in root.transform)
+            {
+                children.Add(child);
+            }
+            foreach (Transform child in children)
+            {
+                child.SetParent(root.transform.parent, true);
+            }
+        }
+
         
 
         foreach(KeyValuePair<uint, List<uint>> kvp in structures)

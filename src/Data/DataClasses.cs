@@ -274,6 +274,8 @@ namespace Data
             availableLanguageLocales.Add(locale);
         }
 
+        // Json.NET would otherwise fill the fresh list the getter returns and never call the setter.
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<string> Funfacts
         {
             get

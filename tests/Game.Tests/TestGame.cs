@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -56,6 +57,29 @@ public sealed class TestGame : IDisposable
     public string Screen()
     {
         return ScreenPrinter.Print();
+    }
+
+    /// <summary>The printed line of the object with this name.</summary>
+    public string Line(string name)
+    {
+        return Screen().Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.StartsWith(name + ":"));
+    }
+
+    /// <summary>The screen point printed for a 3D object.</summary>
+    public Vector2 PositionOf(string name)
+    {
+        string[] words = Line(name).Split(' ');
+        int at = Array.IndexOf(words, "at");
+        return new Vector2(float.Parse(words[at + 1]), float.Parse(words[at + 2]));
+    }
+
+    /// <summary>Plays offline and opens the card-th exercise of the folder-th folder, closes its description and waits
+    /// for the intro rotation to end.</summary>
+    public void OpenOffline(int folder, int card)
+    {
+        Do("click OfflineButton", "wait 1", "click FolderCard(Clone)#" + folder, "wait 1");
+        Do(Screen().Contains("ExerciseCard(Clone)#") ? "click ExerciseCard(Clone)#" + card : "click ExerciseCard(Clone)", "wait 1");
+        if (Line("CloseDescriptionButton") != null) Do("click CloseDescriptionButton", "wait 3");
     }
 
     public static T Find<T>() where T : UnityEngine.Object
