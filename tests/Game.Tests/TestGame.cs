@@ -16,11 +16,17 @@ public sealed class TestGame : IDisposable
     public readonly StringWriter Output = new StringWriter();
     public GameSession Session { get; private set; }
 
-    public TestGame(string dataPath = null)
+    public TestGame(StandInServer server = null)
     {
-        DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+        DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
+        if (server != null)
+        {
+            // The chosen server is a setting: it points the game at the stand-in on this machine.
+            File.WriteAllText(Path.Combine(DataPath, "preferences.json"),
+                "{\"WebPreferences\": {\"Hostname\": \"http://127.0.0.1\", \"Port\": \"" + server.BaseAddress.Port + "\"}}");
+        }
         Start();
     }
 
@@ -47,6 +53,27 @@ public sealed class TestGame : IDisposable
     {
         Session.Stop();
         Start();
+    }
+
+    /// <summary>Runs frames, letting real time pass for the server's replies, until the condition holds.</summary>
+    public void WaitUntil(Func<bool> condition, string what)
+    {
+        DateTime end = DateTime.Now.AddSeconds(15);
+        while (!condition() && DateTime.Now < end)
+        {
+            Session.Frame();
+            System.Threading.Thread.Sleep(5);
+        }
+        Assert.True(condition(), "waited in vain for " + what);
+    }
+
+    /// <summary>Signs in as the stand-in server's student and accepts the data protection regulation.</summary>
+    public void SignIn()
+    {
+        Do("type UserName student", "type Password chemistry", "click LoginButton");
+        WaitUntil(() => Line("AcceptDataProtectionButton") != null, "the data protection overlay");
+        Do("click AcceptDataProtectionButton");
+        WaitUntil(() => Data.DH.I.ExerciseLocallyAvailable("exercisen2"), "the server's demo exercises");
     }
 
     public void Do(params string[] commands)
