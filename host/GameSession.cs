@@ -16,8 +16,9 @@ public sealed class GameSession
 {
     readonly TextWriter output;
 
-    /// <summary>Real milliseconds slept after each frame, so that server replies can arrive while game time runs.</summary>
-    public int RealMillisecondsPerFrame = 4;
+    /// <summary>Real milliseconds slept after each frame: game time runs as fast as real time, so that server
+    /// replies arrive as they would while playing.</summary>
+    public int RealMillisecondsPerFrame = (int)(EngineLoop.FrameTime * 1000);
 
     public GameSession(TextWriter output)
     {

@@ -66,7 +66,7 @@ public class UserOverlay : MonoBehaviour, IScreen
 
         // Login runs with whatever preferences are current, so entries from this screen take
         // effect only after they are saved above.
-        ServerConnection.Instance.Login(new ServerConnection.ReceivedCallback((e, reply) =>
+        ServerConnection.Instance.Login(userNameInput.text.Trim(), passwordInput.text, new ServerConnection.ReceivedCallback((e, reply) =>
         {
 
             mainMenu.SetLoading(false);

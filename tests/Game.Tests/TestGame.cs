@@ -21,12 +21,9 @@ public sealed class TestGame : IDisposable
         DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
-        if (server != null)
-        {
-            // The chosen server is a setting: it points the game at the stand-in on this machine.
-            File.WriteAllText(Path.Combine(DataPath, "preferences.json"),
-                "{\"WebPreferences\": {\"Hostname\": \"http://127.0.0.1\", \"Port\": \"" + server.BaseAddress.Port + "\"}}");
-        }
+        // The chosen server is a setting: it points the game at the stand-in on this machine, or at a closed port.
+        File.WriteAllText(Path.Combine(DataPath, "preferences.json"),
+            "{\"WebPreferences\": {\"Hostname\": \"http://127.0.0.1\", \"Port\": \"" + (server != null ? server.BaseAddress.Port : 1) + "\"}}");
         Start();
     }
 
