@@ -1008,8 +1008,8 @@ public class GameLogic : MonoBehaviour
             IMode = InteractionMode.None;
 
             Option<Data.ReactionStepContainer> prevStep;
-            // The step after the new index. When it is a bond change, that step is reverted
-            // instead of st, and st is left unused.
+            // The step after the new index. When it is a bond change, its half-done changes are
+            // undone first, then st is reverted as usual.
             if (ExerciseData.stateIndex < ExerciseData.stepTransformations.Count)
             {
                 prevStep = Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[(int)ExerciseData.stateIndex]);
@@ -1048,20 +1048,12 @@ public class GameLogic : MonoBehaviour
                     {
                         ClearDeformationStacks(() =>
                         {
-                            ApplyStep(cs, false, () =>
-                            {
-                                IMode = ModeNextStep;
-                                finishedCallback(true);
-                            });
+                            ApplyStep(cs, false, standardRevert);
                         });
                     }
                     else
                     {
-                        ApplyStep(cs, false, () =>
-                        {
-                            IMode = ModeNextStep;
-                            finishedCallback(true);
-                        });
+                        ApplyStep(cs, false, standardRevert);
                     }
                 });
             }, () =>

@@ -137,6 +137,12 @@ public class StructHandler : MonoBehaviour
             foreach (Transform child in it.Value.transform)
             {
                 structContents.Add(child);
+                // An atom dropped into a slot does not count on its own: its slot counts, as in AddStruct.
+                Atom dropped = child.GetComponent<Atom>();
+                if (dropped != null && dropped.Sink != null)
+                {
+                    continue;
+                }
                 ++numOfPos;
                 posSum += child.transform.position;
             }
