@@ -113,7 +113,8 @@ public class RemoteTests
                 DH.I.MountFromServer("g-class-7a");
                 using (TcpClient request = await silent.AcceptTcpClientAsync())
                 {
-                    await request.GetStream().ReadAsync(new byte[4096], 0, 4096);
+                    int requested = await request.GetStream().ReadAsync(new byte[4096], 0, 4096);
+                    Assert.True(requested > 0);
                     game.Do("click ConnectionStateButton", "wait 0.5");
                     Assert.False(request.Client.Poll(0, SelectMode.SelectRead), "the request is still pending");
                     game.Do("wait 1");

@@ -6,7 +6,9 @@ public static class EasyCodeScanner
 
     public static event Message OnScannerMessage;
     public static event Message OnScannerEvent;
+#pragma warning disable CS0067 // decoding a still image is not part of the stand-in, so this event is never raised
     public static event Message OnDecoderMessage;
+#pragma warning restore CS0067
 
     public static bool IsScanning { get; private set; }
 
