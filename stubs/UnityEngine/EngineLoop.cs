@@ -108,13 +108,6 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
-        /// <summary>Sends OnApplicationPause to every live behaviour.</summary>
-        public static void Pause(bool paused)
-        {
-            foreach (MonoBehaviour mb in Snapshot())
-                if (mb.awoken && !mb.destroyed) Call(mb, "OnApplicationPause", paused);
-        }
-
         /// <summary>Live root objects of the loaded scenes, in creation order.</summary>
         public static List<GameObject> RootObjects()
         {

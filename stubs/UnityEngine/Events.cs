@@ -36,10 +36,6 @@ namespace UnityEngine.Events
             persistentCalls.Add(new PersistentCall { target = (Object)call.Target, method = call.Method, hasArgument = true, argument = argument });
         }
 
-        public int GetPersistentEventCount() { return persistentCalls.Count; }
-
-        public void RemoveAllListeners() { listeners.Clear(); }
-
         protected void InvokeAll(object[] args)
         {
             foreach (PersistentCall call in persistentCalls.ToList())

@@ -15,8 +15,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float realtimeSinceStartup { get { return time; } }
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
@@ -37,12 +35,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; private set; } = 1280;
-        public static int height { get; private set; } = 800;
-        public static float dpi { get { return 160; } }
+        public static int width { get { return 1280; } }
+        public static int height { get { return 800; } }
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
     }
 
     public static class Application
@@ -136,8 +131,6 @@ namespace UnityEngine
             return Values.TryGetValue(key, out string v) && float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float f) ? f : defaultValue;
         }
         public static void SetFloat(string key, float value) { Values[key] = value.ToString(System.Globalization.CultureInfo.InvariantCulture); }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); }
 
         public static void Save()
@@ -219,18 +212,8 @@ namespace UnityEngine
         static Touch[] pendingTouches = new Touch[0], currentTouches = new Touch[0];
 
         public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return false; }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0; }
-        public static int touchCount { get { return currentTouches.Length; } }
         public static Touch[] touches { get { return (Touch[])currentTouches.Clone(); } }
-        public static Touch GetTouch(int index) { return currentTouches[index]; }
-        public static bool touchSupported { get { return true; } }
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static Vector3 mousePosition { get { return currentTouches.Length > 0 ? (Vector3)currentTouches[0].position : Vector3.zero; } }
-        public static bool GetMouseButton(int button) { return button == 0 && currentTouches.Length > 0 && currentTouches[0].phase != TouchPhase.Ended; }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && currentTouches.Length > 0 && currentTouches[0].phase == TouchPhase.Began; }
-        public static bool GetMouseButtonUp(int button) { return button == 0 && currentTouches.Length > 0 && currentTouches[0].phase == TouchPhase.Ended; }
 
         /// <summary>Host: a key pressed during the next frame.</summary>
         public static void SimulateKeyDown(KeyCode key) { pendingKeys.Add(key); }

@@ -14,7 +14,6 @@ namespace UnityEngine
     public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-    public enum LightShadows { None, Hard, Soft }
 
     public class Shader : Object
     {
@@ -39,7 +38,6 @@ namespace UnityEngine
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
-        public bool HasProperty(string name) { return properties.ContainsKey(name); }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public Color GetColor(string name) { return properties.TryGetValue(name, out object v) && v is Color c ? c : Color.white; }
         public void SetFloat(string name, float value) { properties[name] = value; }
@@ -47,9 +45,7 @@ namespace UnityEngine
         public void SetInt(string name, int value) { properties[name] = value; }
         public int GetInt(string name) { return properties.TryGetValue(name, out object v) && v is int i ? i : 0; }
         public void SetVector(string name, Vector4 value) { properties[name] = value; }
-        public Vector4 GetVector(string name) { return properties.TryGetValue(name, out object v) && v is Vector4 x ? x : new Vector4(); }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
-        public Texture GetTexture(string name) { return properties.TryGetValue(name, out object v) ? v as Texture : null; }
 
         internal override Object CloneAsset() { return new Material(this); }
     }
@@ -61,7 +57,6 @@ namespace UnityEngine
         Material instance;
 
         public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-        public bool isVisible { get { return m_Enabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial
         {
@@ -108,8 +103,6 @@ namespace UnityEngine
         public int subMeshCount { get { return subMeshes.Count; } }
         public int[] GetTriangles(int submesh) { return (int[])subMeshes[submesh].Clone(); }
         public void SetTriangles(int[] triangles, int submesh) { subMeshes[submesh] = (int[])triangles.Clone(); }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
 
         internal override Object CloneAsset()
         {
@@ -187,8 +180,6 @@ namespace UnityEngine
     {
         public string text = "";
         public Color color = Color.white;
-        public int fontSize;
-        public float characterSize = 1;
     }
 
     public class Light : Behaviour
@@ -196,9 +187,6 @@ namespace UnityEngine
         public LightType type = LightType.Point;
         public Color color = Color.white;
         public float intensity = 1;
-        public float range = 10;
-        public float spotAngle = 30;
-        public LightShadows shadows;
     }
 
     public class ParticleSystem : Component
@@ -252,8 +240,6 @@ namespace UnityEngine
         }
     }
 
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     /// <summary>Projects between the world and the screen from its transform, field of view and the screen size.</summary>
     public class Camera : Behaviour
     {
@@ -261,9 +247,7 @@ namespace UnityEngine
         public bool orthographic;
         public float orthographicSize = 5;
         public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000;
         public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0);
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
         public DepthTextureMode depthTextureMode;
 
         /// <summary>The first enabled camera of an active object tagged MainCamera.</summary>
@@ -323,6 +307,5 @@ namespace UnityEngine
     {
         public float alpha = 1;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] string m_Text = "";
         public int fontSize = 14;
-        public TextAnchor alignment;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 
@@ -28,13 +27,9 @@ namespace UnityEngine.UI
         public float preferredHeight { get { return (m_Text.Split('\n').Length) * fontSize * 1.2f; } }
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-
     public class Image : MaskableGraphic
     {
         public Sprite sprite;
-        public float fillAmount = 1;
-        public bool preserveAspect;
     }
 
     public struct ColorBlock
@@ -63,7 +58,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Interactable = true;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        public Graphic targetGraphic;
 
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; } }
@@ -104,7 +98,6 @@ namespace UnityEngine.UI
         [SerializeField] string m_Text = "";
         public bool shouldHideMobileInput;
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public OnChangeEvent onEndEdit = new OnChangeEvent();
 
         public string text
         {
@@ -173,10 +166,9 @@ namespace UnityEngine.UI
         public RectTransform content;
         public RectTransform viewport;
         public bool horizontal, vertical = true;
-        [SerializeField] float m_VerticalNormalizedPosition = 1, m_HorizontalNormalizedPosition;
+        [SerializeField] float m_VerticalNormalizedPosition = 1;
 
         public float verticalNormalizedPosition { get { return m_VerticalNormalizedPosition; } set { m_VerticalNormalizedPosition = Mathf.Clamp01(value); } }
-        public float horizontalNormalizedPosition { get { return m_HorizontalNormalizedPosition; } set { m_HorizontalNormalizedPosition = Mathf.Clamp01(value); } }
         public Vector2 velocity { get; set; }
 
         public void StopMovement() { velocity = Vector2.zero; }
@@ -197,19 +189,18 @@ namespace UnityEngine.UI
     }
 
     public class LayoutGroup : UIBehaviour { }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
+    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class LayoutElement : UIBehaviour
     {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
+        public float preferredWidth = -1, preferredHeight = -1;
     }
 
     /// <summary>There is no layout: marking for a rebuild has nothing to do.</summary>
     public static class LayoutRebuilder
     {
         public static void MarkLayoutForRebuild(RectTransform rect) { }
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
     }
 }

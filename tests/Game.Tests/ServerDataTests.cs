@@ -17,6 +17,9 @@ public class ServerDataTests
             Assert.Equal(new List<string> { "exerciseco2", "exercisewater", "exercisen2" }, DH.I.ExerciseGroupById("g-molecules").ExerciseIds);
             Assert.Equal("Nitrogen", DH.I.ExerciseById("exercisen2").Name);
             Assert.True(DH.I.ExerciseIsValid("exercisen2"));
+            // A newer version on the server replaces the bundled exercise.
+            game.WaitUntil(() => DH.I.ExerciseLocallyAvailable("reaction1") && DH.I.ExerciseById("reaction1").Version == 2, "the server's reaction");
+            Assert.Equal(5, DH.I.ExerciseById("reaction1").Data.stepTransformations.Count);
             game.AssertNoScriptErrors();
         }
     }

@@ -11,8 +11,6 @@ public class QRCodeDecodeController : MonoBehaviour
 
     public event QRScanFinished onQRScanFinished;
 
-    public bool IsWorking { get { return working.Contains(this); } }
-
     public void StartWork()
     {
         if (!working.Contains(this)) working.Add(this);

@@ -60,8 +60,6 @@ namespace SmartLocalization
 
         public List<SmartCultureInfo> GetSupportedLanguages() { return new List<SmartCultureInfo>(languages); }
 
-        public bool IsLanguageSupported(string languageCode) { return languages.Any(l => l.languageCode == languageCode); }
-
         /// <summary>The supported language of the current culture, or null when it is not supported.</summary>
         public SmartCultureInfo GetSupportedSystemLanguage()
         {

@@ -31,11 +31,6 @@ public class TouchKit : MonoBehaviour
 
     public static void addGestureRecognizer(TKAbstractGestureRecognizer recognizer) { instance.recognizers.Add(recognizer); }
 
-    public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer)
-    {
-        if (s_Instance != null) s_Instance.recognizers.Remove(recognizer);
-    }
-
     void OnEnable() { SceneManager.sceneLoaded += SceneLoaded; }
     void OnDisable() { SceneManager.sceneLoaded -= SceneLoaded; }
 
