@@ -23,14 +23,7 @@ public static class MainMenuScene
         menu.headerText = Ui.Label("HeaderText", centerBox.transform);
         GameObject rightBox = Ui.Node("RightBox", menu.topBar);
         menu.settingsButton = Ui.Button("SettingsButton", rightBox.transform, "Settings", menu.SettingsButtonClicked);
-        Button state = Ui.Button("ConnectionStateButton", rightBox.transform, null, null);
-        ConnectionStateButton stateButton = state.gameObject.AddComponent<ConnectionStateButton>();
-        stateButton.connected = Ui.Sprite("connected");
-        stateButton.connecting = Ui.Sprite("connecting");
-        stateButton.notConnected = Ui.Sprite("notConnected");
-        stateButton.remoteMode = Ui.Sprite("remoteMode");
-        stateButton.flightMode = Ui.Sprite("flightMode");
-        state.onClick.AddPersistentListener(stateButton.ToggleFlightMode);
+        BuildConnectionState(rightBox.transform);
         menu.loadingCircle = Ui.Image("LoadingCircle", menu.topBar, "loading");
         menu.loadingCircle.gameObject.AddComponent<ImageRotation>();
         menu.loadingCircle.gameObject.SetActive(false);
@@ -189,8 +182,23 @@ public static class MainMenuScene
         return label;
     }
 
-    /// <summary>The experience display: level title, percentage, level number, slider and the level-up banner.</summary>
-    static ExpHandler BuildExperience(Transform parent)
+    /// <summary>The connection state icon, a button that toggles flight mode; both scenes have one.</summary>
+    internal static Button BuildConnectionState(Transform parent)
+    {
+        Button button = Ui.Button("ConnectionStateButton", parent, null, null);
+        ConnectionStateButton state = button.gameObject.AddComponent<ConnectionStateButton>();
+        state.connected = Ui.Sprite("connected");
+        state.connecting = Ui.Sprite("connecting");
+        state.notConnected = Ui.Sprite("notConnected");
+        state.remoteMode = Ui.Sprite("remoteMode");
+        state.flightMode = Ui.Sprite("flightMode");
+        button.onClick.AddPersistentListener(state.ToggleFlightMode);
+        return button;
+    }
+
+    /// <summary>The experience display: level title, percentage, level number, slider and the level-up banner;
+    /// both scenes have one.</summary>
+    internal static ExpHandler BuildExperience(Transform parent)
     {
         ExpHandler exp = Ui.Add<ExpHandler>("Experience", parent);
         exp.headerofprogressText = Ui.Label("LevelTitle", exp.transform);

@@ -188,15 +188,8 @@ public static class MoleculeSolverScene
         ui.BackButton = Ui.Button("BackButton", top.transform, "Back", ui.BackButtonPressed);
         ui.SettingsButton = Ui.Button("SettingsButton", top.transform, "Settings", ui.ToggleSettingPanel);
         Ui.Button("InfoButton", top.transform, "Info", ui.ShowInfo);
-        ui.ConnectionStateButton = Ui.Button("ConnectionStateButton", top.transform, null, null);
-        ConnectionStateButton state = ui.ConnectionStateButton.gameObject.AddComponent<ConnectionStateButton>();
-        state.connected = Ui.Sprite("connected");
-        state.connecting = Ui.Sprite("connecting");
-        state.notConnected = Ui.Sprite("notConnected");
-        state.remoteMode = Ui.Sprite("remoteMode");
-        state.flightMode = Ui.Sprite("flightMode");
-        ui.ConnectionStateButton.onClick.AddPersistentListener(state.ToggleFlightMode);
-        gameLogic.exhd = BuildExperience(top.transform);
+        ui.ConnectionStateButton = MainMenuScene.BuildConnectionState(top.transform);
+        gameLogic.exhd = MainMenuScene.BuildExperience(top.transform);
 
         ui.contentContainer = (RectTransform)Ui.Node("Content", canvas.transform, Screen.width, Screen.height - 55).transform;
         Transform content = ui.contentContainer;
@@ -277,18 +270,6 @@ public static class MoleculeSolverScene
         ui.sequenceController = loader.sequenceController = BuildSequence(content, gameLogic);
         ui.nextExerciseButton = Ui.Button("NextExerciseButton", content, "Next exercise", gameLogic.GotoNextExercise);
         ui.nextExerciseButton.gameObject.SetActive(false);
-    }
-
-    static ExpHandler BuildExperience(Transform parent)
-    {
-        ExpHandler exp = Ui.Add<ExpHandler>("Experience", parent);
-        exp.headerofprogressText = Ui.Label("LevelTitle", exp.transform);
-        exp.levelprozent = Ui.Label("LevelPercent", exp.transform);
-        exp.currentlevelText = Ui.Label("LevelNumber", exp.transform);
-        exp.mylevelslider = Ui.Slider("LevelSlider", exp.transform);
-        exp.gm = Ui.Label("LevelUp", exp.transform, "Level up!").gameObject;
-        exp.gm.SetActive(false);
-        return exp;
     }
 
     /// <summary>The timeline: an item per state, previous and next buttons that can be held, and the indicator.</summary>

@@ -7,33 +7,17 @@ namespace Data
     /// <summary>
     /// Representation of a reaction mechanism step that turns and stretches bonds about a pivot atom.
     /// </summary>
-    public class AdjustStep : ReactionStep
+    public class AdjustStep : MotionStep
     {
         [JsonProperty]
         private List<BondAdjustmentData> adjustments = new List<BondAdjustmentData>();
-
-        [JsonProperty]
-        public uint Id { get; private set; }
-
-        [JsonProperty]
-        public bool Unlocked { get; private set; }
-
-        [JsonIgnore]
-        public bool BondInteractionRequried { get { return false; } }
-
-        [JsonIgnore]
-        public bool Solved { get { return true; } }
-
-        [JsonProperty]
-        public float Speed;
 
         public AdjustStep()
         {
         }
 
-        public AdjustStep(uint id)
+        public AdjustStep(uint id) : base(id)
         {
-            Id = id;
         }
 
         public void AddAdjustment(uint pivot, uint toRotate, float scale, Quaternion rotation)
@@ -63,11 +47,6 @@ namespace Data
                 }
                 return reverse;
             }
-        }
-
-        public void Reset()
-        {
-            Unlocked = false;
         }
     }
 }

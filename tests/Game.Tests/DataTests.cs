@@ -101,7 +101,7 @@ public class DataTests
             Exercise read = DH.I.ExerciseById("reaction1");
             Assert.Equal(4, read.Data.stateIndex);
             Assert.Equal(ExerciseState.ES_SOLVED_VALID, read.State);
-            Assert.Equal(5, read.Data.stepTransformations.Count);
+            Assert.Equal(new uint[] { 1, 2, 3, 4, 5 }, read.Data.stepTransformations.Select(s => s.Step.Id));
             Assert.True(read.Data.stepTransformations[3].Step.Solved);
             read.Data.stepTransformations[3].Reset();
             Assert.False(read.Data.stepTransformations[3].Step.Solved);
