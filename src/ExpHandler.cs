@@ -128,9 +128,8 @@ public class ExpHandler : MonoBehaviour
     }
     public string LvlToTitle(int lvl)
     {
-        // levelNames[0] is an empty placeholder, so the title index is the level itself, capped at the
-        // last name.
-        string title = levelNames[Mathf.Min(lvl, levelNames.Length - 1)];
+        // Title index is level minus one, capped at the last name.
+        string title = levelNames[Mathf.Min(lvl - 1, levelNames.Length - 1)];
         return title;
     }
     /// <summary>

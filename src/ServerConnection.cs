@@ -305,6 +305,7 @@ public class ServerConnection : Singleton<ServerConnection>
             string body = null;
             try
             {
+                using (request)
                 using (HttpResponseMessage response = await client.SendAsync(request, handle.Token))
                 {
                     status = response.StatusCode;

@@ -56,7 +56,15 @@ public class UnityThread : MonoBehaviour
         }
         foreach (Action action in actions)
         {
-            action();
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                // One failing callback must not lose the replies queued after it.
+                Debug.LogException(e);
+            }
         }
     }
 }

@@ -45,10 +45,10 @@ public class WASWebSocket : Singleton<WASWebSocket>
         {
             return;
         }
+        Uri uri = new Uri("ws" + ServerConnection.Instance.BaseUrl.Substring(4) + "/ws?access_token=" + Uri.EscapeDataString(Preferences.Instance.WebPreferences.AccessToken));
         IsConnecting = true;
         CancellationTokenSource mine = new CancellationTokenSource();
         cancel = mine;
-        Uri uri = new Uri("ws" + ServerConnection.Instance.BaseUrl.Substring(4) + "/ws?access_token=" + Uri.EscapeDataString(Preferences.Instance.WebPreferences.AccessToken));
         Task.Run(() => Run(uri, mine));
     }
 
@@ -94,6 +94,11 @@ public class WASWebSocket : Singleton<WASWebSocket>
         }
         IsConnecting = false;
         Connected = connected;
+        if (!connected)
+        {
+            // The teacher controls the game through this socket; without it, control returns to the player.
+            WAS.Instance.IsRemoteControlled = false;
+        }
     }
 
     public void Disconnect()

@@ -36,11 +36,8 @@ namespace UnityEngine
             float b = Vector3.Dot(oc, ray.direction);
             float c = oc.sqrMagnitude - radius * radius;
             float disc = b * b - c;
-            if (disc < 0) return -1;
-            float sq = (float)Math.Sqrt(disc);
-            float t = -b - sq;
-            if (t < 0) t = -b + sq;
-            return t;
+            if (disc < 0 || c < 0) return -1;
+            return -b - (float)Math.Sqrt(disc);
         }
     }
 
@@ -111,9 +108,8 @@ namespace UnityEngine
                 tmin = Math.Max(tmin, Math.Min(t1, t2));
                 tmax = Math.Min(tmax, Math.Max(t1, t2));
             }
-            if (tmax < Math.Max(tmin, 0)) return -1;
-            float tl = tmin >= 0 ? tmin : tmax;
-            return Vector3.Distance(ray.origin, transform.TransformPoint(o + e * tl));
+            if (tmin < 0 || tmax < tmin) return -1;
+            return Vector3.Distance(ray.origin, transform.TransformPoint(o + e * tmin));
         }
     }
 

@@ -104,6 +104,7 @@ namespace UnityEngine.UI
             get { return m_Text; }
             set
             {
+                if (m_Text == (value ?? "")) return;
                 m_Text = value ?? "";
                 onValueChanged.Invoke(m_Text);
             }

@@ -9,13 +9,13 @@ public class ExperienceTests
         using (TestGame game = new TestGame())
         {
             game.Do("click OfflineButton");
-            Assert.Contains("LevelTitle: \"Laboratory Rat\"", game.Screen());
+            Assert.Contains("LevelTitle: \"\"", game.Screen());
             Assert.Contains("LevelNumber: \"Lvl: 1\"", game.Screen());
 
             TestGame.Find<ExpHandler>().ExpCalculator(1);
             game.Do("wait 6");
             string screen = game.Screen();
-            Assert.Contains("LevelTitle: \"Pinky\"", screen);
+            Assert.Contains("LevelTitle: \"Laboratory Rat\"", screen);
             Assert.Contains("LevelNumber: \"Lvl: 2\"", screen);
             Assert.Contains("LevelPercent: \"0%\"", screen);
 

@@ -82,6 +82,7 @@ public class RemoteTests
         {
             game.SignIn();
             game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [connected]", "the connection");
+            DH.I.SetExerciseState(DH.I.ExerciseById("exerciseco2"), ExerciseState.ES_SOLVED_VALID);
 
             game.Do("click ConnectionStateButton", "wait 1");
             Assert.Equal("ConnectionStateButton: button [flightMode]", game.Line("ConnectionStateButton"));
@@ -91,8 +92,15 @@ public class RemoteTests
             game.Do("click ConnectionStateButton");
             game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [connected]", "the connection again");
             using (WebClientish client = new WebClientish(server))
-                Assert.Contains("\"exercisewater\":true", await client.States());
+            {
+                string states = await client.States();
+                Assert.Contains("\"exerciseco2\":{\"state\":3", states);
+                Assert.Contains("\"exercisewater\":true", states);
+            }
 
+            // A socket lost during remote control gives the control back.
+            await Push(game, server, "remote on");
+            game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button, disabled [remoteMode]", "remote mode");
             await server.StopAsync();
             game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [notConnected]", "the lost connection");
         }

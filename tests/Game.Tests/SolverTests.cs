@@ -82,6 +82,8 @@ public class SolverTests
             game.Do("click AtomPanelButton", "wait 1", "dragcard AtomCard(Clone)#1 507 400", "click SettingsButton", "click ResetButton", "wait 1");
             Assert.Equal("Sink_2: slot O (empty) at 507 400", game.Line("Sink_2"));
             Assert.Null(game.Line("DAtom_0"));
+            game.Do("click AtomPanelButton", "wait 1");
+            Assert.Equal("AtomsLeft#1: \"2\"", game.Line("AtomsLeft#1"));
         }
     }
 

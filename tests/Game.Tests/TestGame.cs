@@ -70,7 +70,8 @@ public sealed class TestGame : IDisposable
         Do("type UserName student", "type Password chemistry", "click LoginButton");
         WaitUntil(() => Line("AcceptDataProtectionButton") != null, "the data protection overlay");
         Do("click AcceptDataProtectionButton");
-        WaitUntil(() => Data.DH.I.ExerciseLocallyAvailable("exercisen2"), "the server's demo exercises");
+        WaitUntil(() => Data.DH.I.ExerciseLocallyAvailable("exercisen2") && Data.DH.I.ExerciseLocallyAvailable("reaction1")
+            && Data.DH.I.ExerciseById("reaction1").Version == 2, "the server's demo exercises");
     }
 
     public void Do(params string[] commands)
