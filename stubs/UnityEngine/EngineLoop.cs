@@ -24,7 +24,8 @@ namespace UnityEngine
         public static float FrameTime = 1f / 30f;
         public static string ActiveScene { get; private set; } = "";
         public static bool QuitRequested { get; internal set; }
-        /// <summary>Every exception thrown by a script callback, in order (the engine logs them and goes on).</summary>
+        /// <summary>Every exception logged, in order: those thrown by script callbacks (the engine logs them and goes on)
+        /// and those a script logs itself.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
         /// <summary>Where the engine's own visible output goes (OpenURL, Vibrate).</summary>
         public static Action<string> Output = Console.WriteLine;
@@ -271,9 +272,7 @@ namespace UnityEngine
             try { action(); }
             catch (Exception e)
             {
-                Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                Exceptions.Add(inner);
-                Debug.LogException(inner);
+                Debug.LogException(e is TargetInvocationException && e.InnerException != null ? e.InnerException : e);
             }
         }
 

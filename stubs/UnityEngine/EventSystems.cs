@@ -88,7 +88,6 @@ namespace UnityEngine.EventSystems
                 try { functor(h, eventData); }
                 catch (Exception e)
                 {
-                    EngineLoop.Exceptions.Add(e);
                     Debug.LogException(e);
                 }
             }

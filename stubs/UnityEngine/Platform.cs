@@ -182,7 +182,11 @@ namespace UnityEngine
         public static void Log(object message) { Sink("[log] " + message); }
         public static void LogWarning(object message) { Sink("[warning] " + message); }
         public static void LogError(object message) { Sink("[error] " + message); }
-        public static void LogException(Exception e) { Sink("[exception] " + e); }
+        public static void LogException(Exception e)
+        {
+            EngineLoop.Exceptions.Add(e);
+            Sink("[exception] " + e);
+        }
     }
 
     public static class Handheld
