@@ -125,7 +125,7 @@ public sealed class GameSession
             Frame();
             return;
         }
-        Click(Arg(words, 1) == name ? name : Arg(words, 1), hold);
+        Click(name, hold);
     }
 
     /// <summary>Shows a code to the running code scanners.</summary>

@@ -106,7 +106,6 @@ namespace UnityEngine
             foreach (MonoBehaviour mb in Snapshot())
                 if (mb.started && mb.isActiveAndEnabled) Call(mb, "OnGUI", null);
             EndOfFrame();
-            Input.EndFrame();
         }
 
         /// <summary>Live root objects of the loaded scenes, in creation order.</summary>

@@ -238,8 +238,6 @@ namespace UnityEngine
             pendingTouches = new Touch[0];
         }
 
-        internal static void EndFrame() { }
-
         internal static void Reset()
         {
             pendingKeys.Clear();
@@ -283,8 +281,6 @@ namespace UnityEngine
             drawing.Add(new Element { Kind = "TextArea", Text = text, Position = position });
             return text;
         }
-
-        public static void Label(Rect position, string text) { drawing.Add(new Element { Kind = "Label", Text = text, Position = position }); }
 
         internal static void BeginFrame()
         {

@@ -10,11 +10,7 @@ public class TKTapRecognizer : TKAbstractGestureRecognizer
     public float maxDuration = 0.5f;
     public float maxMovement = 20;
 
-    protected override void touchesBegan(List<TKTouch> touches)
-    {
-        foreach (TKTouch t in touches)
-            if (_trackingTouches.Count == 0 && IsInBoundary(t)) _trackingTouches.Add(t);
-    }
+    protected override void touchesBegan(List<TKTouch> touches) { TrackOne(touches); }
 
     protected override void touchesMoved(List<TKTouch> touches) { }
 
@@ -98,11 +94,7 @@ public class TKSwipeRecognizer : TKAbstractGestureRecognizer
 
     public TKSwipeRecognizer(TKSwipeDirection swipesToDetect) { this.swipesToDetect = swipesToDetect; }
 
-    protected override void touchesBegan(List<TKTouch> touches)
-    {
-        foreach (TKTouch t in touches)
-            if (_trackingTouches.Count == 0 && IsInBoundary(t)) _trackingTouches.Add(t);
-    }
+    protected override void touchesBegan(List<TKTouch> touches) { TrackOne(touches); }
 
     protected override void touchesMoved(List<TKTouch> touches) { }
 

@@ -114,6 +114,13 @@ public abstract class TKAbstractGestureRecognizer
 
     protected bool IsInBoundary(TKTouch touch) { return boundaryFrame == null || boundaryFrame.Value.contains(touch.position); }
 
+    /// <summary>Takes the first touch inside the boundary when none is tracked yet.</summary>
+    protected void TrackOne(List<TKTouch> touches)
+    {
+        foreach (TKTouch t in touches)
+            if (_trackingTouches.Count == 0 && IsInBoundary(t)) _trackingTouches.Add(t);
+    }
+
     internal void Began(List<TKTouch> touches) { touchesBegan(touches); }
     internal void Moved(List<TKTouch> touches) { touchesMoved(touches); }
 
