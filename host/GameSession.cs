@@ -27,13 +27,15 @@ public sealed class GameSession
 
     public bool Ended { get { return EngineLoop.QuitRequested; } }
 
-    public void Start()
+    /// <summary>Registers the scenes and loads the first one: "MainMenu", or the code scanner example "ScannerExample".</summary>
+    public void Start(string firstScene = "MainMenu")
     {
         EngineLoop.Reset();
         EngineLoop.Output = output.WriteLine;
         EngineLoop.RegisterScene("MainMenu", MainMenuScene.Build);
         EngineLoop.RegisterScene("MoleculeSolver", MoleculeSolverScene.Build);
-        EngineLoop.LoadScene("MainMenu");
+        EngineLoop.RegisterScene("ScannerExample", () => new GameObject("ScannerExample").AddComponent<EasyCodeScannerExample>());
+        EngineLoop.LoadScene(firstScene);
         Frame();
         Frame();
     }

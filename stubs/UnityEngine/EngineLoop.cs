@@ -80,7 +80,6 @@ namespace UnityEngine
         {
             Time.Advance(FrameTime);
             Input.BeginFrame();
-            GUI.BeginFrame();
             foreach (MonoBehaviour mb in Snapshot())
             {
                 if (mb.awoken && !mb.started && mb.isActiveAndEnabled)
@@ -105,6 +104,7 @@ namespace UnityEngine
                 if (mb.started && mb.isActiveAndEnabled) Call(mb, "LateUpdate", null);
             foreach (MonoBehaviour mb in Snapshot())
                 if (mb.started && mb.isActiveAndEnabled) Call(mb, "OnGUI", null);
+            GUI.EndFrame();
             EndOfFrame();
         }
 

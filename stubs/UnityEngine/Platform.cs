@@ -262,7 +262,7 @@ namespace UnityEngine
         static List<Element> drawn = new List<Element>(), drawing = new List<Element>();
         static string pendingClick;
 
-        /// <summary>The elements drawn in the last frame.</summary>
+        /// <summary>The elements drawn in the last finished frame.</summary>
         public static IReadOnlyList<Element> Drawn { get { return drawn; } }
 
         /// <summary>Host: the button with this label reports a click in the next frame.</summary>
@@ -282,7 +282,7 @@ namespace UnityEngine
             return text;
         }
 
-        internal static void BeginFrame()
+        internal static void EndFrame()
         {
             drawn = drawing;
             drawing = new List<Element>();

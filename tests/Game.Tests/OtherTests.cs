@@ -14,10 +14,9 @@ public class OtherTests
     [Fact]
     public void TheScannerExampleShowsTheScannedCode()
     {
-        using (TestGame game = new TestGame())
+        using (TestGame game = new TestGame(null, "ScannerExample"))
         {
-            new GameObject("ScannerExample").AddComponent<EasyCodeScannerExample>();
-            game.Do("wait 0.1");
+            Assert.Contains("scene ScannerExample", game.Screen());
             Assert.Contains("gui button \"Launch scanner\"", game.Screen());
             game.Do("scan EARLY");
             Assert.Equal("no scanner is running\n", game.Output.ToString().Replace("\r", ""));

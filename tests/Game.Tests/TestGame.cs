@@ -15,9 +15,11 @@ public sealed class TestGame : IDisposable
     public readonly string DataPath;
     public readonly StringWriter Output = new StringWriter();
     public GameSession Session { get; private set; }
+    readonly string firstScene;
 
-    public TestGame(StandInServer server = null)
+    public TestGame(StandInServer server = null, string firstScene = "MainMenu")
     {
+        this.firstScene = firstScene;
         DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", DataPath);
@@ -31,7 +33,7 @@ public sealed class TestGame : IDisposable
     {
         ResetStatics();
         Session = new GameSession(Output) { RealMillisecondsPerFrame = 0 };
-        Session.Start();
+        Session.Start(firstScene);
     }
 
     /// <summary>
