@@ -119,8 +119,7 @@ public sealed class GameSession
         float hold = 0;
         int end = words.Length;
         if (end > 2 && float.TryParse(words[end - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out hold)) end--;
-        else hold = 0;
-        string name = string.Join(" ", words, 1, Math.Max(0, end - 1));
+        string name = string.Join(" ", words, 1, end - 1);
         if (ScreenPrinter.Find(name) == null && GUI.Drawn.Any(g => g.Kind == "Button" && g.Text == name))
         {
             GUI.Click(name);
@@ -183,9 +182,17 @@ public sealed class GameSession
     /// <summary>A finger put down, moved in even steps over a third of a second, and lifted.</summary>
     public void Drag(Vector2 from, Vector2 to)
     {
-        const int steps = 10;
         Input.SimulateTouches(TouchAt(from, Vector2.zero, TouchPhase.Began));
         Frame();
+        MoveFinger(from, to, 10);
+        Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
+        Frame();
+        Frame();
+    }
+
+    /// <summary>Moves the finger on from one point to another in even steps, one frame each.</summary>
+    void MoveFinger(Vector2 from, Vector2 to, int steps)
+    {
         Vector2 last = from;
         for (int i = 1; i <= steps; i++)
         {
@@ -194,9 +201,6 @@ public sealed class GameSession
             Frame();
             last = p;
         }
-        Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
-        Frame();
-        Frame();
     }
 
     /// <summary>
@@ -227,15 +231,7 @@ public sealed class GameSession
             Frame();
             last = p;
         }
-        Vector2 start = last;
-        const int steps = 20;
-        for (int i = 1; i <= steps; i++)
-        {
-            Vector2 p = Vector2.Lerp(start, to, (float)i / steps);
-            Input.SimulateTouches(TouchAt(p, p - last, TouchPhase.Moved));
-            Frame();
-            last = p;
-        }
+        MoveFinger(last, to, 20);
         data.position = to;
         Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
         ExecuteEvents.Execute(card, data, ExecuteEvents.endDragHandler);

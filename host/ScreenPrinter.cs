@@ -72,10 +72,15 @@ public static class ScreenPrinter
         return text.Replace("\n", "\\n");
     }
 
-    /// <summary>The caption a control shows: the text of its first active child label.</summary>
+    /// <summary>The label a control shows as its caption: its first active child label.</summary>
+    static Text CaptionText(GameObject go)
+    {
+        return go.GetComponentsInChildren<Text>().FirstOrDefault(t => t.gameObject != go);
+    }
+
     static string Caption(GameObject go)
     {
-        Text text = go.GetComponentsInChildren<Text>().FirstOrDefault(t => t.gameObject != go);
+        Text text = CaptionText(go);
         return text != null ? " \"" + Escape(text.text) + "\"" : "";
     }
 
@@ -83,7 +88,7 @@ public static class ScreenPrinter
     {
         Transform parent = go.transform.parent;
         return parent != null && (parent.GetComponent<Button>() != null || parent.GetComponent<Toggle>() != null || parent.GetComponent<DraggableCard>() != null)
-            && parent.GetComponentsInChildren<Text>().FirstOrDefault(t => t.gameObject != parent.gameObject)?.gameObject == go;
+            && CaptionText(parent.gameObject)?.gameObject == go;
     }
 
     static string DescribeUi(GameObject go)

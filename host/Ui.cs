@@ -87,15 +87,6 @@ public static class Ui
         return scroll;
     }
 
-    /// <summary>An EventTrigger entry bound in the scene to a method taking the event data.</summary>
-    public static void Trigger(GameObject target, EventTriggerType type, UnityAction<BaseEventData> call)
-    {
-        EventTrigger trigger = target.GetComponent<EventTrigger>() ?? target.AddComponent<EventTrigger>();
-        EventTrigger.Entry entry = new EventTrigger.Entry { eventID = type };
-        entry.callback.AddPersistentListener(call);
-        trigger.triggers.Add(entry);
-    }
-
     /// <summary>An EventTrigger entry bound in the scene to a method without arguments.</summary>
     public static void Trigger(GameObject target, EventTriggerType type, UnityAction call)
     {

@@ -1,4 +1,7 @@
+using System;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Data;
@@ -47,8 +50,8 @@ public class RemoteTests
         using (TestGame game = new TestGame(server))
         {
             game.SignIn();
-            game.Do("click FolderCard(Clone)#2", "wait 1", "click ExerciseCard(Clone)", "wait 1", "click CloseDescriptionButton", "wait 3",
-                "click AtomPanelButton", "wait 1", "dragcard AtomCard(Clone) 755 400", "wait 1", "click NextStepButton 1.2", "wait 8", "tap 630 400", "wait 3");
+            game.Open(2, 1);
+            game.Do("click AtomPanelButton", "wait 1", "dragcard AtomCard(Clone) 755 400", "wait 1", "click NextStepButton 1.2", "wait 8", "tap 630 400", "wait 3");
             Assert.NotNull(game.Line("A1E2"));
 
             await Push(game, server, "remote on");
@@ -91,9 +94,10 @@ public class RemoteTests
 
             game.Do("click ConnectionStateButton");
             game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [connected]", "the connection again");
-            using (WebClientish client = new WebClientish(server))
+            using (HttpClient http = new HttpClient())
             {
-                string states = await client.States();
+                http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Preferences.Instance.WebPreferences.AccessToken);
+                string states = await http.GetStringAsync(new Uri(server.BaseAddress, "/api/states"));
                 Assert.Contains("\"exerciseco2\":{\"state\":3", states);
                 Assert.Contains("\"exercisewater\":true", states);
             }
@@ -134,22 +138,5 @@ public class RemoteTests
                 silent.Stop();
             }
         }
-    }
-
-    /// <summary>Reads the states the server stand-in keeps for the student.</summary>
-    sealed class WebClientish : System.IDisposable
-    {
-        readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
-        readonly StandInServer server;
-
-        public WebClientish(StandInServer server) { this.server = server; }
-
-        public Task<string> States()
-        {
-            http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", Preferences.Instance.WebPreferences.AccessToken);
-            return http.GetStringAsync(new System.Uri(server.BaseAddress, "/api/states"));
-        }
-
-        public void Dispose() { http.Dispose(); }
     }
 }

@@ -100,11 +100,18 @@ public sealed class TestGame : IDisposable
         return new Vector2(float.Parse(words[at + 1]), float.Parse(words[at + 2]));
     }
 
-    /// <summary>Plays offline and opens the card-th exercise of the folder-th folder, closes its description and waits
-    /// for the intro rotation to end.</summary>
+    /// <summary>Plays offline and opens an exercise, as <see cref="Open"/> does.</summary>
     public void OpenOffline(int folder, int card)
     {
-        Do("click OfflineButton", "wait 1", "click FolderCard(Clone)#" + folder, "wait 1");
+        Do("click OfflineButton", "wait 1");
+        Open(folder, card);
+    }
+
+    /// <summary>Opens the card-th exercise of the folder-th folder, closes its description and waits for the intro
+    /// rotation to end.</summary>
+    public void Open(int folder, int card)
+    {
+        Do("click FolderCard(Clone)#" + folder, "wait 1");
         Do(Screen().Contains("ExerciseCard(Clone)#") ? "click ExerciseCard(Clone)#" + card : "click ExerciseCard(Clone)", "wait 1");
         if (Line("CloseDescriptionButton") != null) Do("click CloseDescriptionButton", "wait 3");
     }
