@@ -7,11 +7,8 @@ public class LegacyElectron : MonoBehaviour
 {
     public TextMesh label;
 
-    private Object3DDescriptor descriptor;
-
     public void SetDescriptor(Object3DDescriptor descriptor)
     {
-        this.descriptor = descriptor;
         gameObject.name = "Electron3D_" + descriptor.id;
         if (label != null)
         {

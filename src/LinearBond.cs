@@ -93,12 +93,9 @@ public class LinearBond : MonoBehaviour, ITouchable
             capsule.height = length;
         }
 
-        for (int i = 0; i < connectors.Count; i++)
+        foreach (Connector connector in connectors)
         {
-            float offset = (i - (connectors.Count - 1) / 2f) * connectorSpacing;
-            connectors[i].transform.localPosition = new Vector3(offset, 0, 0);
-            connectors[i].transform.localRotation = Quaternion.identity;
-            connectors[i].transform.localScale = new Vector3(radius, radius, length / 2f);
+            connector.transform.localScale = new Vector3(radius, radius, length / 2f);
         }
     }
 
@@ -176,6 +173,8 @@ public class LinearBond : MonoBehaviour, ITouchable
             Connector connector = Instantiate(connectorPrefab);
             connector.gameObject.name = name + "_Line" + (i + 1);
             connector.transform.SetParent(transform, false);
+            connector.transform.localPosition = new Vector3((i - (count - 1) / 2f) * connectorSpacing, 0, 0);
+            connector.transform.localRotation = Quaternion.identity;
             connector.SetColor(color, color);
             connector.SetInteractive(interactive);
             connectors.Add(connector);

@@ -19,13 +19,7 @@ public class LinearPinchRecognizer : TKAbstractGestureRecognizer
 
     protected override void touchesBegan(List<TKTouch> touches)
     {
-        foreach (TKTouch touch in touches)
-        {
-            if (_trackingTouches.Count < 2 && IsInBoundary(touch))
-            {
-                _trackingTouches.Add(touch);
-            }
-        }
+        Track(touches, 2);
         if (_trackingTouches.Count == 2)
         {
             lastDistance = Distance();
@@ -55,13 +49,9 @@ public class LinearPinchRecognizer : TKAbstractGestureRecognizer
 
     protected override void touchesEnded(List<TKTouch> touches)
     {
-        if (state == TKGestureRecognizerState.RecognizedAndStillRecognizing && touches.Exists(_trackingTouches.Contains))
+        if (EndRecognized(touches) && gestureCompleteEvent != null)
         {
-            state = TKGestureRecognizerState.Recognized;
-            if (gestureCompleteEvent != null)
-            {
-                gestureCompleteEvent(this);
-            }
+            gestureCompleteEvent(this);
         }
     }
 

@@ -11,16 +11,14 @@ public class PanelAnimator : MonoBehaviour, IFadeableElement
 
     private RectTransform rect;
     private Vector2 home;
-    private bool init;
     private Coroutine sliding;
 
     private void Init()
     {
-        if (init)
+        if (rect != null)
         {
             return;
         }
-        init = true;
         rect = transform as RectTransform;
         home = rect.anchoredPosition;
     }

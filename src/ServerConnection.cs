@@ -85,17 +85,7 @@ public class ServerConnection : Singleton<ServerConnection>
     /// </summary>
     public void Login(string user, string password, ReceivedCallback callback)
     {
-        WebPreferences web = Preferences.Instance.WebPreferences;
-        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/oauth/token");
-        request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            { "grant_type", "password" },
-            { "username", user },
-            { "password", password },
-            { "client_id", web.ApiId ?? "" },
-            { "client_secret", web.ApiSecret ?? "" }
-        });
-        SendForReply(request, callback, true);
+        SendForReply(TokenRequest(new Dictionary<string, string> { { "grant_type", "password" }, { "username", user }, { "password", password } }), callback, true);
     }
 
     /// <summary>
@@ -108,15 +98,18 @@ public class ServerConnection : Singleton<ServerConnection>
             UnityThread.executeInUpdate(() => callback(null, null));
             return;
         }
+        SendForReply(TokenRequest(new Dictionary<string, string> { { "grant_type", "facebook" } }), callback, true);
+    }
+
+    /// <summary>
+    /// A request for a token with the given grant, sent with the app's id and secret.
+    /// </summary>
+    private HttpRequestMessage TokenRequest(Dictionary<string, string> grant)
+    {
         WebPreferences web = Preferences.Instance.WebPreferences;
-        HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/oauth/token");
-        request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            { "grant_type", "facebook" },
-            { "client_id", web.ApiId ?? "" },
-            { "client_secret", web.ApiSecret ?? "" }
-        });
-        SendForReply(request, callback, true);
+        grant["client_id"] = web.ApiId ?? "";
+        grant["client_secret"] = web.ApiSecret ?? "";
+        return new HttpRequestMessage(HttpMethod.Post, BaseUrl + "/oauth/token") { Content = new FormUrlEncodedContent(grant) };
     }
 
     /// <summary>
@@ -295,7 +288,7 @@ public class ServerConnection : Singleton<ServerConnection>
         RequestHandle handle = new RequestHandle();
         if (connecting)
         {
-            Interlocked.Increment(ref this.connecting);
+            this.connecting++;
         }
         logger.Debug(request.Method + " " + request.RequestUri);
         Task.Run(async () =>

@@ -26,11 +26,6 @@ public class WASWebSocket : Singleton<WASWebSocket>
 
     public bool IsConnecting { get; private set; }
 
-    void Awake()
-    {
-        UnityThread.initUnityThread();
-    }
-
     void OnDestroy()
     {
         Disconnect();

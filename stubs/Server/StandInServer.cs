@@ -33,7 +33,6 @@ public sealed class StandInServer : IAsyncDisposable
     readonly Dictionary<string, string> tokens = new(); // token -> username
     readonly Dictionary<string, string> codes = new(StringComparer.OrdinalIgnoreCase); // classroom code -> group id
     readonly HashSet<(string User, string Code)> joined = new();
-    readonly Dictionary<string, HashSet<string>> members = new(); // username -> joined classroom group ids
     readonly Dictionary<string, JsonObject> states = new(); // username -> {exerciseId: state object or true}
     readonly Dictionary<string, Group> groups = new();
     readonly Dictionary<string, JsonObject> exercises = new(); // read-only after loading
@@ -324,7 +323,7 @@ public sealed class StandInServer : IAsyncDisposable
         return Json(ExerciseForm(e, lang));
     }
 
-    /// <summary>POST /api/classrooms/join: records the user as member of the code's classroom group.</summary>
+    /// <summary>POST /api/classrooms/join: records that the user joined the code's classroom.</summary>
     async Task<IResult> Join(HttpContext c)
     {
         if (UserOf(c) is not string u) return NoToken();
@@ -332,10 +331,8 @@ public sealed class StandInServer : IAsyncDisposable
             return Error(400, "invalid_request", "The field 'code' is missing.");
         lock (gate)
         {
-            if (!codes.TryGetValue(code, out var gid)) return Error(404, "unknown_code", "There is no classroom with this code.");
+            if (!codes.ContainsKey(code)) return Error(404, "unknown_code", "There is no classroom with this code.");
             if (!joined.Add((u, code.ToUpperInvariant()))) return Error(409, "already_joined", "You have already joined this classroom.");
-            if (!members.TryGetValue(u, out var set)) members[u] = set = new();
-            set.Add(gid);
         }
         return Results.NoContent();
     }

@@ -10,7 +10,7 @@ public class TKTapRecognizer : TKAbstractGestureRecognizer
     public float maxDuration = 0.5f;
     public float maxMovement = 20;
 
-    protected override void touchesBegan(List<TKTouch> touches) { TrackOne(touches); }
+    protected override void touchesBegan(List<TKTouch> touches) { Track(touches, 1); }
 
     protected override void touchesMoved(List<TKTouch> touches) { }
 
@@ -38,11 +38,7 @@ public class TKPanRecognizer : TKAbstractGestureRecognizer
     public float minimumMovement = 3;
     public Vector2 deltaTranslation;
 
-    protected override void touchesBegan(List<TKTouch> touches)
-    {
-        foreach (TKTouch t in touches)
-            if (_trackingTouches.Count < maximumNumberOfTouches && IsInBoundary(t)) _trackingTouches.Add(t);
-    }
+    protected override void touchesBegan(List<TKTouch> touches) { Track(touches, maximumNumberOfTouches); }
 
     protected override void touchesMoved(List<TKTouch> touches)
     {
@@ -61,11 +57,7 @@ public class TKPanRecognizer : TKAbstractGestureRecognizer
 
     protected override void touchesEnded(List<TKTouch> touches)
     {
-        if (state == TKGestureRecognizerState.RecognizedAndStillRecognizing && touches.Exists(_trackingTouches.Contains))
-        {
-            state = TKGestureRecognizerState.Recognized;
-            gestureCompleteEvent?.Invoke(this);
-        }
+        if (EndRecognized(touches)) gestureCompleteEvent?.Invoke(this);
     }
 }
 
@@ -90,11 +82,10 @@ public class TKSwipeRecognizer : TKAbstractGestureRecognizer
     public TKSwipeDirection swipesToDetect;
     public TKSwipeDirection completedSwipeDirection;
     public Vector2 startPoint;
-    public Vector2 endPoint;
 
     public TKSwipeRecognizer(TKSwipeDirection swipesToDetect) { this.swipesToDetect = swipesToDetect; }
 
-    protected override void touchesBegan(List<TKTouch> touches) { TrackOne(touches); }
+    protected override void touchesBegan(List<TKTouch> touches) { Track(touches, 1); }
 
     protected override void touchesMoved(List<TKTouch> touches) { }
 
@@ -110,7 +101,6 @@ public class TKSwipeRecognizer : TKAbstractGestureRecognizer
             float along = Mathf.Max(Mathf.Abs(d.x), Mathf.Abs(d.y)), across = Mathf.Min(Mathf.Abs(d.x), Mathf.Abs(d.y));
             if (along < minimumDistance || across > along / 2 || (swipesToDetect & direction) == 0) continue;
             startPoint = t.startPosition;
-            endPoint = t.position;
             completedSwipeDirection = direction;
             state = TKGestureRecognizerState.Recognized;
             gestureRecognizedEvent?.Invoke(this);

@@ -69,7 +69,6 @@ public class TKTouch
     public Vector2 startPosition;
     public Vector2 deltaPosition;
     public float startTime;
-    public TouchPhase phase;
 
     public TKTouch(int fingerId) { this.fingerId = fingerId; }
 
@@ -83,7 +82,6 @@ public class TKTouch
         deltaPosition = t.position - position;
         if (t.phase == TouchPhase.Began) deltaPosition = Vector2.zero;
         position = t.position;
-        phase = t.phase;
     }
 }
 
@@ -114,11 +112,19 @@ public abstract class TKAbstractGestureRecognizer
 
     protected bool IsInBoundary(TKTouch touch) { return boundaryFrame == null || boundaryFrame.Value.contains(touch.position); }
 
-    /// <summary>Takes the first touch inside the boundary when none is tracked yet.</summary>
-    protected void TrackOne(List<TKTouch> touches)
+    /// <summary>Takes touches inside the boundary while fewer than max are tracked.</summary>
+    protected void Track(List<TKTouch> touches, int max)
     {
         foreach (TKTouch t in touches)
-            if (_trackingTouches.Count == 0 && IsInBoundary(t)) _trackingTouches.Add(t);
+            if (_trackingTouches.Count < max && IsInBoundary(t)) _trackingTouches.Add(t);
+    }
+
+    /// <summary>A recognized gesture ends when one of its touches lifts; true when this ended it.</summary>
+    protected bool EndRecognized(List<TKTouch> touches)
+    {
+        if (state != TKGestureRecognizerState.RecognizedAndStillRecognizing || !touches.Exists(_trackingTouches.Contains)) return false;
+        state = TKGestureRecognizerState.Recognized;
+        return true;
     }
 
     internal void Began(List<TKTouch> touches) { touchesBegan(touches); }
