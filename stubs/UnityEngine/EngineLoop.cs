@@ -12,12 +12,11 @@ namespace UnityEngine
         internal static bool buildingPrefab;
         internal static int deferNewComponents;
         static bool loadingScene;
-        static int order;
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> methodCache = new Dictionary<(Type, string), MethodInfo>();
         static string pendingScene;
 
         /// <summary>Length of one frame in game seconds.</summary>
@@ -96,7 +95,7 @@ namespace UnityEngine
                 if (mb.destroyed || !mb.gameObject.activeInHierarchy) continue;
                 foreach (Coroutine co in mb.coroutines.ToList())
                 {
-                    if (!co.done && co.Ready) Guard(mb, co.Step);
+                    if (!co.done && co.Ready) Guard(co.Step);
                     if (co.done) mb.coroutines.Remove(co);
                 }
             }
@@ -152,7 +151,6 @@ namespace UnityEngine
 
         internal static void Register(GameObject go)
         {
-            go.order = order++;
             if (!go.isAsset) objects.Add(go);
         }
 
@@ -266,7 +264,7 @@ namespace UnityEngine
         }
 
         /// <summary>Runs a script callback; an exception is logged and kept, and the loop goes on.</summary>
-        internal static void Guard(MonoBehaviour mb, Action action)
+        internal static void Guard(Action action)
         {
             try { action(); }
             catch (Exception e)
@@ -275,21 +273,19 @@ namespace UnityEngine
             }
         }
 
-        static object Call(MonoBehaviour mb, string method, object arg)
+        internal static object Call(MonoBehaviour mb, string method, object arg)
         {
             MethodInfo m = FindMethod(mb.GetType(), method);
             if (m == null) return null;
             object result = null;
             object[] args = m.GetParameters().Length == 0 ? null : new[] { arg };
-            Guard(mb, () => result = m.Invoke(mb, args));
+            Guard(() => result = m.Invoke(mb, args));
             return result;
         }
 
-        internal static void InvokeMessage(MonoBehaviour mb, string method, object arg) { Call(mb, method, arg); }
-
         static MethodInfo FindMethod(Type type, string name)
         {
-            string key = type.FullName + ":" + name;
+            (Type, string) key = (type, name);
             lock (methodCache)
             {
                 if (methodCache.TryGetValue(key, out MethodInfo found)) return found;

@@ -83,31 +83,16 @@ namespace UnityEngine.EventSystems
             List<T> handlers = new List<T>();
             foreach (Component c in target.GetComponents<Component>())
                 if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled)) handlers.Add(h);
-            foreach (T h in handlers)
-            {
-                try { functor(h, eventData); }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
+            foreach (T h in handlers) EngineLoop.Guard(() => functor(h, eventData));
             return handlers.Count > 0;
         }
 
-        /// <summary>The first object from root upwards that has a handler of that kind.</summary>
-        public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
-        {
-            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-                foreach (Component c in t.gameObject.GetComponents<Component>())
-                    if (c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)) return t.gameObject;
-            return null;
-        }
-
+        /// <summary>Runs the event on the first object from root upwards that has a handler of that kind.</summary>
         public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
         {
-            GameObject handler = GetEventHandler<T>(root);
-            if (handler != null) Execute(handler, eventData, callbackFunction);
-            return handler;
+            for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
+                if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
+            return null;
         }
     }
 

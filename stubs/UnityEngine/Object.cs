@@ -10,9 +10,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
 
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
@@ -23,7 +20,7 @@ namespace UnityEngine
     public class Object
     {
         static int nextId = 1;
-        readonly int instanceId = nextId++;
+        int instanceId = nextId++;
         string m_Name = "";
         internal bool destroyed;
 
@@ -48,7 +45,7 @@ namespace UnityEngine
         internal virtual Object CloneAsset()
         {
             Object copy = (Object)MemberwiseClone();
-            typeof(Object).GetField("instanceId", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, nextId++);
+            copy.instanceId = nextId++;
             return copy;
         }
 
@@ -109,7 +106,6 @@ namespace UnityEngine
         internal bool dontDestroyOnLoad;
         /// <summary>Prefab assets take no part in the frame loop; only their clones do.</summary>
         internal bool isAsset;
-        internal int order;
 
         public string tag = "Untagged";
         public int layer;
@@ -142,8 +138,6 @@ namespace UnityEngine
                 return !destroyed;
             }
         }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public void SetActive(bool value)
         {
@@ -187,8 +181,6 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
 
-        public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>().FirstOrDefault(); }
-
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -200,23 +192,13 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; t != null; t = t.parent)
-            {
-                T found = t.gameObject.GetComponent<T>();
-                if (found != null) return found;
-            }
-            return default(T);
-        }
-
         /// <summary>Calls the method of that name on every behaviour of this object.</summary>
         public void SendMessage(string methodName) { SendMessage(methodName, null); }
 
         public void SendMessage(string methodName, object value)
         {
             foreach (Component c in components.ToArray())
-                if (c is MonoBehaviour mb && !c.destroyed) EngineLoop.InvokeMessage(mb, methodName, value);
+                if (c is MonoBehaviour mb && !c.destroyed) EngineLoop.Call(mb, methodName, value);
         }
 
         public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null); }
@@ -242,14 +224,11 @@ namespace UnityEngine
         public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 
-        public bool CompareTag(string t) { return m_GameObject.tag == t; }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return m_GameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_GameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
-        public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
         public void SendMessage(string methodName) { m_GameObject.SendMessage(methodName, null); }
         public void SendMessage(string methodName, object value) { m_GameObject.SendMessage(methodName, value); }
         public void BroadcastMessage(string methodName, object parameter) { m_GameObject.BroadcastMessage(methodName, parameter); }
@@ -284,15 +263,13 @@ namespace UnityEngine
     /// <summary>A running coroutine: a stack of enumerators stepped once per frame.</summary>
     public sealed class Coroutine : YieldInstruction
     {
-        internal readonly MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal float resumeAt;
         internal Coroutine waitingFor;
         internal bool done;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        internal Coroutine(IEnumerator routine)
         {
-            this.owner = owner;
             stack.Push(routine);
         }
 
@@ -339,9 +316,9 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine(this, routine);
+            Coroutine co = new Coroutine(routine);
             coroutines.Add(co);
-            EngineLoop.Guard(this, co.Step);
+            EngineLoop.Guard(co.Step);
             if (co.done) coroutines.Remove(co);
             return co;
         }
@@ -375,10 +352,6 @@ namespace UnityEngine
             root.name = original.name + "(Clone)";
             foreach (KeyValuePair<Object, Object> pair in map.ToList())
                 if (pair.Key is Component src && !(src is Transform)) CopyFields(src, (Component)pair.Value, map);
-            Transform rootT = root.transform;
-            rootT.localPosition = original.transform.localPosition;
-            rootT.localRotation = original.transform.localRotation;
-            rootT.localScale = original.transform.localScale;
             EngineLoop.Created(created);
             return root;
         }

@@ -86,33 +86,6 @@ namespace UnityEngine
         }
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 center;
-        public Vector3 size = Vector3.one;
-
-        internal override float Intersect(Ray ray)
-        {
-            Vector3 o = transform.InverseTransformPoint(ray.origin);
-            Vector3 e = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
-            float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            for (int i = 0; i < 3; i++)
-            {
-                float lo = center[i] - size[i] / 2, hi = center[i] + size[i] / 2;
-                if (Math.Abs(e[i]) < 1e-8f)
-                {
-                    if (o[i] < lo || o[i] > hi) return -1;
-                    continue;
-                }
-                float t1 = (lo - o[i]) / e[i], t2 = (hi - o[i]) / e[i];
-                tmin = Math.Max(tmin, Math.Min(t1, t2));
-                tmax = Math.Min(tmax, Math.Max(t1, t2));
-            }
-            if (tmin < 0 || tmax < tmin) return -1;
-            return Vector3.Distance(ray.origin, transform.TransformPoint(o + e * tmin));
-        }
-    }
-
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;

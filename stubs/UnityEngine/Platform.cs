@@ -15,16 +15,14 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
             deltaTime = dt;
             time += dt;
-            frameCount++;
         }
 
-        internal static void Reset() { time = 0; deltaTime = 0; frameCount = 0; }
+        internal static void Reset() { time = 0; deltaTime = 0; }
     }
 
     public struct Resolution
@@ -65,7 +63,6 @@ namespace UnityEngine
         /// <summary>Reachability as the host sets it; the network is reachable unless told otherwise.</summary>
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool runInBackground { get; set; }
-        public static bool isPlaying { get { return true; } }
 
         public static void OpenURL(string url) { EngineLoop.Output("OpenURL: " + url); }
         public static void Quit() { EngineLoop.QuitRequested = true; }

@@ -79,16 +79,10 @@ namespace UnityEngine
             set { m_SharedMaterial = value; instance = value; }
         }
 
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(transform.lossyScale, Vector3.one)); } }
+        public Bounds bounds { get { return new Bounds(transform.position, transform.lossyScale); } }
     }
 
     public class MeshRenderer : Renderer { }
-
-    public class MeshFilter : Component
-    {
-        public Mesh mesh;
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
-    }
 
     public class Mesh : Object
     {
@@ -168,11 +162,10 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture != null ? texture.name : "" };
+            return new Sprite { texture = texture, rect = rect, name = texture != null ? texture.name : "" };
         }
     }
 
@@ -220,12 +213,11 @@ namespace UnityEngine
         Particle[] particles = new Particle[0];
 
         public Color startColor = Color.white;
-        public bool isPlaying { get; private set; }
         public int particleCount { get { return particles.Length; } }
         public VelocityOverLifetimeModule velocityOverLifetime { get { return new VelocityOverLifetimeModule(this); } }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        /// <summary>Particles are not simulated; the system keeps the particles it is given.</summary>
+        public void Play() { }
 
         public int GetParticles(Particle[] buffer)
         {

@@ -59,9 +59,6 @@ namespace UnityEngine
         public void Rotate(Vector3 eulers) { localRotation = m_LocalRotation * Quaternion.Euler(eulers); }
         public void Rotate(Vector3 axis, float angle) { localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis); }
 
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) { rotation = Quaternion.LookRotation(worldPosition - position, worldUp); }
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void Translate(Vector3 translation) { localPosition = m_LocalPosition + m_LocalRotation * translation; }
 
         public Transform parent { get { return m_Parent; } set { SetParent(value, true); } }
@@ -134,14 +131,12 @@ namespace UnityEngine
         public enum Axis { Horizontal, Vertical }
 
         Vector2 m_AnchoredPosition, m_SizeDelta = new Vector2(100, 100), m_OffsetMin, m_OffsetMax;
-        Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f), m_Pivot = new Vector2(0.5f, 0.5f);
+        Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
         public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
         public Vector2 offsetMin { get { return m_OffsetMin; } set { m_OffsetMin = value; } }
         public Vector2 offsetMax { get { return m_OffsetMax; } set { m_OffsetMax = value; } }
-        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
-        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
 
         public Rect rect { get { return new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); } }
@@ -161,8 +156,6 @@ namespace UnityEngine
                 m_SizeDelta = r.m_SizeDelta;
                 m_OffsetMin = r.m_OffsetMin;
                 m_OffsetMax = r.m_OffsetMax;
-                m_AnchorMin = r.m_AnchorMin;
-                m_AnchorMax = r.m_AnchorMax;
                 m_Pivot = r.m_Pivot;
             }
         }

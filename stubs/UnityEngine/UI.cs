@@ -35,7 +35,6 @@ namespace UnityEngine.UI
     public struct ColorBlock
     {
         public Color normalColor, highlightedColor, pressedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
 
         public static ColorBlock defaultColorBlock
         {
@@ -46,9 +45,7 @@ namespace UnityEngine.UI
                     normalColor = Color.white,
                     highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1),
                     pressedColor = new Color(0.78f, 0.78f, 0.78f, 1),
-                    disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-                    colorMultiplier = 1,
-                    fadeDuration = 0.1f
+                    disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f)
                 };
             }
         }
@@ -170,9 +167,8 @@ namespace UnityEngine.UI
         [SerializeField] float m_VerticalNormalizedPosition = 1;
 
         public float verticalNormalizedPosition { get { return m_VerticalNormalizedPosition; } set { m_VerticalNormalizedPosition = Mathf.Clamp01(value); } }
-        public Vector2 velocity { get; set; }
-
-        public void StopMovement() { velocity = Vector2.zero; }
+        /// <summary>There is no inertia, so there is no movement to stop.</summary>
+        public void StopMovement() { }
 
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnEndDrag(PointerEventData eventData) { }
@@ -192,7 +188,6 @@ namespace UnityEngine.UI
     public class LayoutGroup : UIBehaviour { }
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class LayoutElement : UIBehaviour
     {
