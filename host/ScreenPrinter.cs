@@ -106,7 +106,7 @@ public static class ScreenPrinter
         if (text != null) return IsCaption(go) ? null : ": \"" + Escape(text.text) + "\"";
         if (go.GetComponent<DraggableCard>() != null) return ": card" + Caption(go);
         if (go.GetComponent<EventTrigger>() != null || go.GetComponents<IPointerClickHandler>().Length > 0)
-            return ": clickable" + (go.GetComponent<Image>()?.color.a < 0.5f ? ", greyed" : "") + Sprite(go);
+            return (go.GetComponent<Graphic>()?.raycastTarget == false ? ": not clickable" : ": clickable") + (go.GetComponent<Image>()?.color.a < 0.5f ? ", greyed" : "") + Sprite(go);
         if (go.GetComponent<Image>()?.sprite != null) return ":" + Sprite(go);
         return null;
     }

@@ -402,7 +402,7 @@ public class GameLogic : MonoBehaviour
             ExecuteSequenceAction(SequenceControlAction.BuildStopSequenceAction());
             ExecuteSequenceAction(SequenceControlAction.BuildPlaySequenceToAction(0, (bool finished) =>
             {
-                IMode = ModeNextStep;
+                IMode = ModePrevStep;
 
                 for (int i = 0; i < ExerciseData.stepTransformations.Count; i++)
                 {
@@ -645,9 +645,9 @@ public class GameLogic : MonoBehaviour
 
         if (exercise.State == Data.ExerciseState.ES_SOLVED_VALID)
         {
-            // Once solved, the mode follows the next step. If that step unlocks (already solved),
-            // interaction stays off.
-            IMode = UnlockNextState() ? InteractionMode.None : ModeNextStep;
+            // Once solved, the mode follows the next step, or atom placement back at state 0. If
+            // that step unlocks (already solved), interaction stays off.
+            IMode = UnlockNextState() ? InteractionMode.None : ModePrevStep;
         }
     }
 
@@ -871,6 +871,10 @@ public class GameLogic : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Back at state 0 the atoms can be placed again, as on the first opening; at any other state
+    /// the mode follows the next step.
+    /// </summary>
     InteractionMode ModePrevStep { get {
             if (ExerciseData.stateIndex == 0)
             {
@@ -878,7 +882,7 @@ public class GameLogic : MonoBehaviour
             }
             else
             {
-                return InteractionMode.None;
+                return ModeNextStep;
             }
         }
     }
@@ -1035,7 +1039,7 @@ public class GameLogic : MonoBehaviour
              {
                  ApplyStep(st, false, () =>
                  {
-                     IMode = ModeNextStep;
+                     IMode = ModePrevStep;
                      finishedCallback(true);
                  });
              });
@@ -1060,7 +1064,7 @@ public class GameLogic : MonoBehaviour
             {
                 ApplyStep(st, false, () =>
                 {
-                    IMode = ModeNextStep;
+                    IMode = ModePrevStep;
                     finishedCallback(true);
                 });
             });
@@ -1834,7 +1838,7 @@ public class GameLogic : MonoBehaviour
                         ExecuteSequenceAction(SequenceControlAction.BuildStopSequenceAction());
                         ExecuteSequenceAction(SequenceControlAction.BuildPlaySequenceToAction(gotoState, (bool finished) =>
                         {
-                            IMode = ModeNextStep;
+                            IMode = ModePrevStep;
                             PeriodicCheckForSequenceControlActionInput = true;
                             resettingExercise = false;
                             uiRoot.sequenceController.GreyoutAllItems(true);

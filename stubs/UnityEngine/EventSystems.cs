@@ -87,9 +87,13 @@ namespace UnityEngine.EventSystems
             return handlers.Count > 0;
         }
 
-        /// <summary>Runs the event on the first object from root upwards that has a handler of that kind.</summary>
+        /// <summary>
+        /// Runs the event on the first object from root upwards that has a handler of that kind. The root stands for
+        /// the raycast's hit, so a root whose graphic is no raycast target gets nothing.
+        /// </summary>
         public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
         {
+            if (root != null && root.GetComponent<UI.Graphic>()?.raycastTarget == false) return null;
             for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
                 if (Execute(t.gameObject, eventData, callbackFunction)) return t.gameObject;
             return null;

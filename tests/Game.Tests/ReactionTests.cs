@@ -45,6 +45,7 @@ public class ReactionTests
             Assert.Equal(3, StateIndex);
             game.Do("click PreviousStepButton 1.2", "wait 8");
             Assert.Equal(0, StateIndex);
+            Assert.Equal(GameLogic.InteractionMode.AtomPlacement, TestGame.Find<GameLogic>().IMode);
             game.Do("click SequenceItem(Clone)#3", "wait 4");
             Assert.Equal(2, StateIndex);
             game.AssertNoScriptErrors();
@@ -59,6 +60,20 @@ public class ReactionTests
             game.Do("click NextStepButton", "wait 2");
             Assert.Equal(0, StateIndex);
             game.Do("click AtomPanelButton", "wait 1", "dragcard AtomCard(Clone) 755 400", "wait 1", "click NextStepButton 1.2", "wait 8", "click NextStepButton", "wait 2");
+            Assert.Equal(3, StateIndex);
+        }
+    }
+
+    [Fact]
+    public void AfterAResetTheAtomIsPlacedAgainAndTheStepsPlay()
+    {
+        using (TestGame game = OpenReaction())
+        {
+            game.Do("click NextStepButton", "wait 1.5", "click SettingsButton", "click ResetButton", "wait 4");
+            Assert.Equal("Sink_5: slot Cl (empty) at 755 400", game.Line("Sink_5"));
+            game.Do("click AtomPanelButton", "wait 1", "dragcard AtomCard(Clone) 755 400", "wait 1");
+            Assert.Equal("Sink_5: slot Cl (full) at 755 400", game.Line("Sink_5"));
+            game.Do("click NextStepButton 1.2", "wait 8");
             Assert.Equal(3, StateIndex);
         }
     }

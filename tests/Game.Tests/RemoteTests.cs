@@ -59,6 +59,9 @@ public class RemoteTests
             game.Do("wait 3");
             Assert.Null(game.Line("A1E2"));
             Assert.Equal("Bond_12: bond of order 1 at 793 400", game.Line("Bond_12"));
+            game.Do("click SequenceItem(Clone)#3", "wait 4");
+            Assert.Equal("SequenceItem(Clone)#3: not clickable", game.Line("SequenceItem(Clone)#3"));
+            Assert.Equal(0, DH.I.ExerciseById("reaction1").Data.stateIndex);
 
             await Push(game, server, "status sequence=0,5");
             game.WaitUntil(() => DH.I.ExerciseById("reaction1").Data.stateIndex == 5, "the teacher's sequence");
