@@ -84,7 +84,6 @@ public class UserOverlay : MonoBehaviour, IScreen
 
                     errorLabel.gameObject.SetActive(false);
                     mainMenu.LoggedInOrAcceptedDataProtectionRegulation();
-                    mainMenu.PurgeStack();
                 }
                 else
                 {

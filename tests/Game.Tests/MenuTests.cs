@@ -178,12 +178,12 @@ public class MenuTests
             Assert.Equal("ServerAddress: \"http://127.0.0.1:5080\"", game.Line("ServerAddress"));
             game.Do("click NewServerButton", "wait 1", "type ServerNameInput School", "type ServerUrlInput http://127.0.0.1",
                 "type ServerPortInput " + server.BaseAddress.Port, "type ServerUserName student", "type ServerPassword chemistry", "click ConnectButton");
-            game.WaitUntil(() => ServerConnection.Instance.IsAuthenticated, "the signed-in user");
+            game.WaitUntil(() => game.Line("AcceptDataProtectionButton") != null, "the data protection overlay");
             Assert.Equal(server.BaseAddress.Port.ToString(), Preferences.Instance.WebPreferences.Port);
+            game.Do("wait 1", "click AcceptDataProtectionButton");
+            game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [connected]", "the signed-in menu");
 
             game.Restart();
-            game.WaitUntil(() => game.Line("AcceptDataProtectionButton") != null, "the data protection overlay");
-            game.Do("wait 1", "click AcceptDataProtectionButton");
             game.WaitUntil(() => game.Line("SettingsButton") != null, "the signed-in menu");
             game.Do("click SettingsButton", "wait 1", "click ServerEntry", "wait 1");
             Assert.Equal("ServerButton(Clone)#2: button \"School\"", game.Line("ServerButton(Clone)#2"));
