@@ -174,7 +174,7 @@ public class ConnectionStateHandler : Singleton<ConnectionStateHandler>
         {
             currentState = ConnectionState.connecting;
             // The callback may run after the change event below, so listeners see connecting
-            // first; on failure currentState is set without firing an event.
+            // first; on failure the next Update derives notConnected and reports it.
             ServerConnection.Instance.Authenticate(delegate (Exception e, bool authenticated)
             {
                 if (e == null && authenticated)
@@ -186,7 +186,6 @@ public class ConnectionStateHandler : Singleton<ConnectionStateHandler>
                 {
                     // Cleared so Update stops deriving connecting.
                     ServerConnection.Instance.IsConnecting = false;
-                    currentState = ConnectionState.notConnected;
                 }
             });
         }

@@ -110,6 +110,12 @@ public class RemoteTests
             game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button, disabled [remoteMode]", "remote mode");
             await server.StopAsync();
             game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [notConnected]", "the lost connection");
+
+            // A failed reconnect shows as such, and flight mode still toggles.
+            game.Do("click ConnectionStateButton", "wait 1", "click ConnectionStateButton");
+            game.WaitUntil(() => game.Line("ConnectionStateButton") == "ConnectionStateButton: button [notConnected]", "the failed reconnect");
+            game.Do("click ConnectionStateButton", "wait 1");
+            Assert.Equal("ConnectionStateButton: button [flightMode]", game.Line("ConnectionStateButton"));
         }
     }
 
