@@ -25,6 +25,9 @@ public class ExerciseBrowser : MonoBehaviour
 	{	
 		LanguageManager.SetDontDestroyOnLoad();
 		LanguageManager languageManager = LanguageManager.Instance;
+		// The data handler is made before the switch below, so that it hears the change and renames
+		// the folders and exercises it loads.
+		Data.DataHandler dataHandler = Data.DH.I;
 		// A stored culture wins over the system language. When none is stored, the system language
 		// is used and saved, so later starts take the first branch.
 		SmartCultureInfo culture = Preferences.Instance.LangPreferences.SmartCultureInfo;
@@ -55,8 +58,8 @@ public class ExerciseBrowser : MonoBehaviour
 
 		// Both directory and open-group changes redraw the whole current group; OnDestroy removes
 		// these registrations again.
-		Data.DH.I.RegisterDirectoryChangedCallback(GroupChanged);
-		Data.DH.I.RegisterOpenGroupChangedCallback(GroupChanged);
+		dataHandler.RegisterDirectoryChangedCallback(GroupChanged);
+		dataHandler.RegisterOpenGroupChangedCallback(GroupChanged);
 
 		rootCardBrowser = Instantiate<CardBrowser>(cardBrowserPrefab);
 		// The ScrollRect clips against this browser's own rect, not against the prefab's viewport.

@@ -169,6 +169,22 @@ public class MenuTests
     }
 
     [Fact]
+    public async Task TheSavedLanguageNamesTheExercisesAfterASignedInRestart()
+    {
+        await using (StandInServer server = await StandInServer.StartAsync())
+        using (TestGame game = new TestGame(server))
+        {
+            game.SignIn();
+            game.Do("click SettingsButton", "wait 1", "click LanguageEntry", "wait 1", "click LanguageButton(Clone)#2", "wait 1");
+
+            game.Restart();
+            game.WaitUntil(() => game.Line("FolderCard(Clone)#1") == "FolderCard(Clone)#1: button \"Moleküle\"", "the signed-in menu");
+            game.Do("click FolderCard(Clone)#1", "wait 1");
+            Assert.Equal("ExerciseCard(Clone)#1: button \"Kohlenstoffdioxid\"", game.Line("ExerciseCard(Clone)#1"));
+        }
+    }
+
+    [Fact]
     public async Task AnAddedServerIsSignedInToAndKept()
     {
         await using (StandInServer server = await StandInServer.StartAsync())
