@@ -61,6 +61,7 @@ public sealed class GameSession
                 case "toggle": Click(Arg(words, 1), 0); break;
                 case "tap": Tap(new Vector2(Number(words, 1), Number(words, 2))); break;
                 case "drag": Drag(new Vector2(Number(words, 1), Number(words, 2)), new Vector2(Number(words, 3), Number(words, 4))); break;
+                case "pinch": Pinch(new Vector2(Number(words, 1), Number(words, 2)), Number(words, 3), Number(words, 4)); break;
                 case "dragcard": DragCard(Arg(words, 1), new Vector2(Number(words, 2), Number(words, 3))); break;
                 case "key": Key(Arg(words, 1)); break;
                 case "scroll": Input.SimulateAxis("Mouse ScrollWheel", Number(words, 1)); Frame(); break;
@@ -188,6 +189,29 @@ public sealed class GameSession
         Input.SimulateTouches(TouchAt(to, Vector2.zero, TouchPhase.Ended));
         Frame();
         Frame();
+    }
+
+    /// <summary>Two fingers put down side by side, d1 apart about the point, moved in even steps until they are d2 apart, and lifted.</summary>
+    public void Pinch(Vector2 center, float d1, float d2)
+    {
+        Input.SimulateTouches(TwoFingers(center, d1, d1, TouchPhase.Began));
+        Frame();
+        for (int i = 1; i <= 10; i++)
+        {
+            Input.SimulateTouches(TwoFingers(center, Mathf.Lerp(d1, d2, (i - 1) / 10f), Mathf.Lerp(d1, d2, i / 10f), TouchPhase.Moved));
+            Frame();
+        }
+        Input.SimulateTouches(TwoFingers(center, d2, d2, TouchPhase.Ended));
+        Frame();
+        Frame();
+    }
+
+    static Touch[] TwoFingers(Vector2 center, float lastDistance, float distance, TouchPhase phase)
+    {
+        Vector2 half = new Vector2(distance / 2, 0), delta = new Vector2((distance - lastDistance) / 2, 0);
+        Touch right = TouchAt(center + half, delta, phase);
+        right.fingerId = 1;
+        return new[] { TouchAt(center - half, -delta, phase), right };
     }
 
     /// <summary>Moves the finger on from one point to another in even steps, one frame each.</summary>

@@ -195,9 +195,9 @@ public static class MoleculeSolverScene
         Transform content = ui.contentContainer;
 
         ui.AtomPanelButton = Ui.Button("AtomPanelButton", content, "Atoms", ui.ToggleAtomPanel);
+        ui.AtomPanelButton.gameObject.AddComponent<PanelButtonColorSetter>();
         ui.atomPanelButton = ui.AtomPanelButton.gameObject.AddComponent<Fader>();
         ui.atomPanelButton.fadeSpeed = 0.3f;
-        ui.AtomPanelButton.gameObject.AddComponent<PanelButtonColorSetter>();
 
         GameObject atomPanel = Ui.Node("AtomPanel", content, 260, 700);
         ui.atomPanel = atomPanel.AddComponent<AtomPanel>();

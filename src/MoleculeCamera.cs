@@ -92,7 +92,8 @@ public class MoleculeCamera : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the molecule turned by angle degrees about axis from its home view.
+    /// Turns the camera by angle degrees about axis from its home view, so the molecule shows turned
+    /// the other way.
     /// </summary>
     public void SetPose(float angle, Vector3 axis)
     {

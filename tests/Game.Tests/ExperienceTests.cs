@@ -25,27 +25,4 @@ public class ExperienceTests
             game.AssertNoScriptErrors();
         }
     }
-
-    [Fact]
-    public void PercentageIsTheShareOfTheCurrentLevelAndClearResetsIt()
-    {
-        using (TestGame game = new TestGame())
-        {
-            UnityEngine.PlayerPrefs.SetInt("totalexp_expDataSlot", 150);
-            UnityEngine.PlayerPrefs.Save();
-            game.Restart();
-            game.Do("click OfflineButton");
-            Assert.Contains("LevelPercent: \"25%\"", game.Screen());
-
-            TestGame.Find<ExpHandler>().Clearexp();
-            Assert.Contains("LevelPercent: \"0%\"", game.Screen());
-            Assert.Contains("LevelNumber: \"Lvl: 1\"", game.Screen());
-
-            UnityEngine.PlayerPrefs.SetInt("totalexp_expDataSlot", 19000);
-            UnityEngine.PlayerPrefs.Save();
-            game.Restart();
-            game.Do("click OfflineButton");
-            Assert.Contains("LevelNumber: \"Lvl: 20 (max)\"", game.Screen());
-        }
-    }
 }

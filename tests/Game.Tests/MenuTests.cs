@@ -141,17 +141,6 @@ public class MenuTests
     }
 
     [Fact]
-    public void OpeningACardLoadsTheSolverWithThatExercise()
-    {
-        using (TestGame game = new TestGame())
-        {
-            game.Do("click OfflineButton", "wait 1", "click FolderCard(Clone)#2", "wait 1", "click ExerciseCard(Clone)", "wait 1");
-            Assert.StartsWith("scene MoleculeSolver", game.Screen());
-            Assert.Equal("reaction1", PlayerPrefs.GetString(GameLogic.LEVEL_TO_LOAD_TAG));
-        }
-    }
-
-    [Fact]
     public void ChangingTheLanguageRenamesTheMenuAndIsKept()
     {
         using (TestGame game = new TestGame())

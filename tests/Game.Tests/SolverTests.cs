@@ -159,7 +159,13 @@ public class SolverTests
             game.Do("tap 640 200", "tap 640 200", "wait 1");
             Assert.Equal(new Vector2(507, 400), game.PositionOf("Sink_2"));
 
-            game.Do("scroll 1");
+            game.Do("pinch 640 400 200 400", "wait 1");
+            float pinchedOut = game.PositionOf("Sink_2").x;
+            Assert.True(pinchedOut < 507);
+            game.Do("pinch 640 400 400 200", "wait 1");
+            Assert.True(game.PositionOf("Sink_2").x > pinchedOut);
+
+            game.Do("tap 640 200", "tap 640 200", "wait 1", "scroll 1");
             Assert.True(game.PositionOf("Sink_2").x < 507);
         }
     }
