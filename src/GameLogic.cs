@@ -872,11 +872,11 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Back at state 0 the atoms can be placed again, as on the first opening; at any other state
-    /// the mode follows the next step.
+    /// Back at state 0 the atoms can be placed again, as on the first opening, unless the teacher
+    /// has control; at any other state the mode follows the next step.
     /// </summary>
     InteractionMode ModePrevStep { get {
-            if (ExerciseData.stateIndex == 0)
+            if (ExerciseData.stateIndex == 0 && !WAS.Instance.IsRemoteControlled)
             {
                 return InteractionMode.AtomPlacement;
             }

@@ -62,6 +62,7 @@ public class RemoteTests
             game.Do("click SequenceItem(Clone)#3", "wait 4");
             Assert.Equal("SequenceItem(Clone)#3: not clickable", game.Line("SequenceItem(Clone)#3"));
             Assert.Equal(0, DH.I.ExerciseById("reaction1").Data.stateIndex);
+            Assert.Equal(GameLogic.InteractionMode.None, TestGame.Find<GameLogic>().IMode);
 
             await Push(game, server, "status sequence=0,5");
             game.WaitUntil(() => DH.I.ExerciseById("reaction1").Data.stateIndex == 5, "the teacher's sequence");
