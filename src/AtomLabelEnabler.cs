@@ -10,7 +10,7 @@ public class AtomLabelEnabler {
     /// unless the value reads as true or false.
     /// </summary>
     public static bool enableAtomLabelJsonConfig() {
-        string config = Resources.Load<TextAsset>("lighting.json").text;
+        string config = Resources.Load<TextAsset>("lighting").text;
         return bool.Parse(JsonMapper.ToObject(config)["atom_labels"]["enable"].ToString());
     }
 }

@@ -10,7 +10,7 @@ public class CameraPropertieSetter : MonoBehaviour {
      */
 	void Start () {
         ConfigFileHandler handler = new ConfigFileHandler();
-        JsonData json = JsonMapper.ToObject(handler.getJsonConfigFile("lighting.json"))["camera"];
+        JsonData json = JsonMapper.ToObject(handler.getJsonConfigFile("lighting"))["camera"];
         
         // This compares text, so only a value that prints exactly as "true" switches the camera.
         // Anything else leaves the camera's projection unchanged.

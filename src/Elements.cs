@@ -12,7 +12,7 @@ public class Elements
     private Elements()
     {
         JsonData json = JsonMapper.ToObject(
-            ((TextAsset)Resources.Load("atoms.json", typeof(TextAsset))).text);
+            ((TextAsset)Resources.Load("atoms", typeof(TextAsset))).text);
 
         JsonData atoms = json["atoms"];
 

@@ -9,7 +9,7 @@ public class JsonLightProvider : ILightProvider
 {
     public void placeLights()
     {
-        JsonData lights = JsonMapper.ToObject(new ConfigFileHandler().getJsonConfigFile("lighting.json"))["lights"];
+        JsonData lights = JsonMapper.ToObject(new ConfigFileHandler().getJsonConfigFile("lighting"))["lights"];
         for (int i = 0; i < lights.Count; i++)
         {
             JsonData l = lights[i];

@@ -16,7 +16,7 @@ public class JsonShaderProvider : IShaderProvider
     /// </summary>
     public JsonShaderProvider()
     {
-        shaderFileName = "lighting.json";
+        shaderFileName = "lighting";
         jsonShaderString = Resources.Load<TextAsset>(shaderFileName).text;
         // Loading a updated Json configuration file
         jsonShaderString = new ConfigFileHandler().getJsonConfigFile(shaderFileName);

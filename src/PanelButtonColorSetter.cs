@@ -8,7 +8,7 @@ public class PanelButtonColorSetter : MonoBehaviour {
 
     void Start () {
         ConfigFileHandler handler = new ConfigFileHandler();
-        JsonData json = JsonMapper.ToObject(handler.getJsonConfigFile("lighting.json"))["pbutton"];
+        JsonData json = JsonMapper.ToObject(handler.getJsonConfigFile("lighting"))["pbutton"];
         
         // Each component is (v - 125) / 125, so 125 maps to 0 and 250 maps to 1. For example,
         // [250,125,188,250] gives (1, 0, 0.504, 1).

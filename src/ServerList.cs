@@ -30,7 +30,7 @@ public class ServerList
 
     private ServerList()
     {
-        knownServers = JsonConvert.DeserializeObject<List<ServerData>>(Resources.Load<TextAsset>(FILE_NAME).text);
+        knownServers = JsonConvert.DeserializeObject<List<ServerData>>(Resources.Load<TextAsset>(Path.GetFileNameWithoutExtension(FILE_NAME)).text);
         if (File.Exists(AddedServersPath))
         {
             internalServers = JsonConvert.DeserializeObject<List<ServerData>>(File.ReadAllText(AddedServersPath)) ?? internalServers;

@@ -31,9 +31,9 @@ namespace Data
             Exercise exercise = null;
             try
             {
-				// Resources.Load expects a path inside a Resources folder; a missing file gives
-				// null, and the error lands in the generic catch.
-				UnityEngine.TextAsset file = UnityEngine.Resources.Load<UnityEngine.TextAsset>(localDemoFolder+"/"+id+".json");
+				// Resources.Load expects a path inside a Resources folder, without the file's
+				// extension; a missing file gives null, and the error lands in the generic catch.
+				UnityEngine.TextAsset file = UnityEngine.Resources.Load<UnityEngine.TextAsset>(localDemoFolder+"/"+id);
 				String fileText = file.text;
 				exercise = JsonConvert.DeserializeObject<ExerciseImpl>(fileText);
             }

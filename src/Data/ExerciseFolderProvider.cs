@@ -139,7 +139,7 @@ namespace Data {
             ExerciseFolder root = null;
             try {
                 // Deserialize file
-                root = JsonConvert.DeserializeObject<ExerciseFolder>((Resources.Load("DemoExercises/root.json") as TextAsset).text);
+                root = JsonConvert.DeserializeObject<ExerciseFolder>((Resources.Load("DemoExercises/root") as TextAsset).text);
             } catch (JsonException e) {
                 if (finishedCallback != null) {
                     finishedCallback(new Exception("Folder file could not be deserialized" + e.Message), null);

@@ -149,10 +149,11 @@ namespace UnityEngine
         public byte[] bytes { get { return m_Bytes; } }
     }
 
-    /// <summary>Reads the files of the Resources folder beside the program.</summary>
+    /// <summary>Reads the files of the Resources folder beside the program. As in the engine, a path names an
+    /// asset without its file extension.</summary>
     public static class Resources
     {
-        static readonly string[] extensions = { "", ".txt", ".json", ".bytes" };
+        static readonly string[] extensions = { ".txt", ".json", ".bytes" };
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
 

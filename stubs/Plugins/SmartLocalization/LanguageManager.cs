@@ -38,7 +38,7 @@ namespace SmartLocalization
 
         LanguageManager()
         {
-            languages = JsonSerializer.Deserialize<List<LanguageEntry>>(Resources.Load<TextAsset>(Folder + "languages.json").text)
+            languages = JsonSerializer.Deserialize<List<LanguageEntry>>(Resources.Load<TextAsset>(Folder + "languages").text)
                 .Select(l => new SmartCultureInfo(l.languageCode, l.englishName, l.nativeName, false)).ToList();
         }
 
@@ -91,7 +91,7 @@ namespace SmartLocalization
 
         void Load(SmartCultureInfo culture)
         {
-            texts = JsonSerializer.Deserialize<Dictionary<string, string>>(Resources.Load<TextAsset>(Folder + culture.languageCode + ".json").text);
+            texts = JsonSerializer.Deserialize<Dictionary<string, string>>(Resources.Load<TextAsset>(Folder + culture.languageCode).text);
             CurrentlyLoadedCulture = culture;
         }
     }
