@@ -12,9 +12,9 @@ public class CameraPropertieSetter : MonoBehaviour {
         ConfigFileHandler handler = new ConfigFileHandler();
         JsonData json = JsonMapper.ToObject(handler.getJsonConfigFile("lighting"))["camera"];
         
-        // This compares text, so only a value that prints exactly as "true" switches the camera.
-        // Anything else leaves the camera's projection unchanged.
-        if (json["orthographic"].ToString() == "true")
+        // This compares text in any case, so the JSON boolean true (which prints as "True") and the
+        // text "true" switch the camera. Anything else leaves the camera's projection unchanged.
+        if (json["orthographic"].ToString().ToLowerInvariant() == "true")
         {
             GetComponent<Camera>().orthographic = true;
         }

@@ -29,13 +29,19 @@ public class Fader : MonoBehaviour
 
     public void FadeIn()
     {
-        // The object is activated first because a coroutine can't start on an inactive object.
+        // The object is activated first because a coroutine can't start on an inactive object. An
+        // object that starts inactive has not run Start yet, so its graphic is looked up here.
         gameObject.SetActive(true);
+        if (graphic == null) Start();
+        // A fade still running would finish after this one and overwrite it.
+        StopAllCoroutines();
         StartCoroutine(FadeInCoroutine());
     }
     public void FadeOut()
     {
         gameObject.SetActive(true);
+        if (graphic == null) Start();
+        StopAllCoroutines();
         StartCoroutine(FadeOutCoroutine());
     }
 

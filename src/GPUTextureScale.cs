@@ -18,6 +18,10 @@ public class GPUTextureScale
 		// ReadPixels reads from RenderTexture.active, which _gpu_scale leaves set to the scaled
 		// target, so this must run right after it.
 		result.ReadPixels(texR, 0, 0, true);
+		// The scaled target is freed once its pixels have been read.
+		RenderTexture rtt = RenderTexture.active;
+		RenderTexture.active = null;
+		rtt.Release();
 		return result;
 	}
 
@@ -30,6 +34,9 @@ public class GPUTextureScale
 		// Update new texture
 		tex.Resize(width, height);
 		tex.ReadPixels(texR, 0, 0, true);
+		RenderTexture rtt = RenderTexture.active;
+		RenderTexture.active = null;
+		rtt.Release();
 		tex.Apply(true);	//Remove this if you hate us applying textures for you :)
 	}
 
@@ -50,7 +57,8 @@ public class GPUTextureScale
         Graphics.Blit(src, rtt);
 		// Update new texture
 		RenderTexture.active = rtt;
-		src.ReadPixels(new Rect(0,0,rtt.width,rtt.height),0,0);
+		// Only the part of the target that fits into src is read, so scaling up stays in bounds.
+		src.ReadPixels(new Rect(0,0,Mathf.Min(rtt.width,src.width),Mathf.Min(rtt.height,src.height)),0,0);
         src.Apply();	
 		
 		

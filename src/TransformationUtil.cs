@@ -94,7 +94,7 @@ public class TransformationUtil : MonoBehaviour {
     private IEnumerator Translate(CoroutineFinishHandler cfh, Vector3 translateTo, float duration, System.Func<float, float> easeFunc, bool updateWorldPos, Transform transform)
     {
         cfh.ActiveCoroutineCounter++;
-        Vector3 startPos = new Vector3(transform.position.x, transform.position.y, transform.position.z);
+        Vector3 startPos = updateWorldPos ? transform.position : transform.localPosition;
         float t = 0.0f;
         while (t <= duration)
         {
@@ -106,7 +106,10 @@ public class TransformationUtil : MonoBehaviour {
             yield return null;
             t += Time.deltaTime;
         }
-        transform.position = translateTo;
+        if (updateWorldPos)
+            transform.position = translateTo;
+        else
+            transform.localPosition = translateTo;
         cfh.ActiveCoroutineCounter--;
     }
 

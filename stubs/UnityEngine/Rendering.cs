@@ -129,7 +129,11 @@ namespace UnityEngine
         }
 
         public bool Resize(int width, int height) { m_Width = width; m_Height = height; return true; }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = false) { }
+        /// <summary>As in the engine, a rectangle that does not fit into this texture is refused with an error.</summary>
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = false)
+        {
+            if (destX + source.width > m_Width || destY + source.height > m_Height) Debug.LogError("Trying to read pixels out of bounds");
+        }
         public void Apply(bool updateMipmaps = true) { }
     }
 
@@ -149,6 +153,8 @@ namespace UnityEngine
         }
 
         public static void ReleaseTemporary(RenderTexture temp) { }
+
+        public void Release() { }
     }
 
     public static class Graphics

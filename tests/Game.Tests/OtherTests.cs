@@ -117,5 +117,20 @@ public class OtherTests
         Assert.Equal(new[] { 1280, 640 }, new[] { texture.width, texture.height });
         Texture2D copy = GPUTextureScale.scaled(texture, 64, 32);
         Assert.Equal(new[] { 64, 32, 1280 }, new[] { copy.width, copy.height, texture.width });
+        Assert.Null(RenderTexture.active);
+
+        // Scaling up reads no more of the scaled target into the source than fits.
+        List<string> log = new List<string>();
+        Action<string> sink = UnityEngine.Debug.Sink;
+        UnityEngine.Debug.Sink = log.Add;
+        try
+        {
+            Assert.Equal(64, GPUTextureScale.scaled(new Texture2D(8, 8), 64, 64).width);
+        }
+        finally
+        {
+            UnityEngine.Debug.Sink = sink;
+        }
+        Assert.Empty(log);
     }
 }
