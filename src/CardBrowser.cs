@@ -51,13 +51,13 @@ public class CardBrowser : MonoBehaviour {
 	public void OrientationChanged() {
 		Init ();
 
-		// The count rounds up and one fewer row is built. Example: width 700 with rowWidth 300
-		// gives 3, so 2 rows are built.
+		// The count rounds up and one fewer row is built, but at least one. Example: width 700 with
+		// rowWidth 300 gives 3, so 2 rows are built; a width up to 600 builds 1.
 		int newRowCount = (int)Mathf.Ceil(content.rect.width / rowWidth);
 
 		List<VerticalLayoutGroup> newRows = new List<VerticalLayoutGroup> ();
 
-		for (int i = 0; i < newRowCount-1; ++i)
+		for (int i = 0; i < Mathf.Max(newRowCount-1, 1); ++i)
 		{
 			VerticalLayoutGroup newRow = Instantiate(rowPrefab);
 			newRow.transform.SetParent(content);

@@ -65,8 +65,11 @@ public class ExerciseBrowserLevel : MonoBehaviour, IScreen
 
 	public void LanguageHasChanged(LanguageManager thisLanguageManager)
 	{
-		// This always shows the generic "Exercises" header, even when the level has a group name.
-		mainMenu.SetHeaderText(LanguageManager.Instance.GetTextValue("Exercises"));
+		// As in FadeIn, only a level without a group name shows the generic "Exercises" header.
+		if (string.IsNullOrEmpty(ExerciseGroupName))
+			mainMenu.SetHeaderText(LanguageManager.Instance.GetTextValue("Exercises"));
+		else
+			mainMenu.SetHeaderText(ExerciseGroupName);
 	}
 
 	public void FadeOut(bool up)
@@ -112,8 +115,8 @@ public class ExerciseBrowserLevel : MonoBehaviour, IScreen
     }
 
 	public void OnDisable() {
-		// Unsubscribes on disable, but Init will not subscribe again after re-enabling because
-		// init stays true.
+		// Unsubscribes on disable; init is cleared so that the next FadeIn subscribes again.
 		LanguageManager.Instance.OnChangeLanguage -= LanguageHasChanged;
+		init = false;
 	}
 }

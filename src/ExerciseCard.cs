@@ -139,9 +139,8 @@ public class ExerciseCard : MonoBehaviour
 
 	void EnableStateIcon()
 	{
-		// The rotation is toggled only when visibility really changes, so repeated calls do
-		// nothing.
-		if (!stateIcon.IsActive())
+		// Repeated calls do nothing; the "new" icon, shown without rotation, is set spinning.
+		if (!stateIcon.IsActive() || !stateIcon.GetComponent<ImageRotation>().enabled)
 		{
 			stateIcon.gameObject.SetActive(true);
 			stateIcon.GetComponent<ImageRotation>().enabled = true;

@@ -170,6 +170,8 @@ public class ExpHandler : MonoBehaviour
         animatedexp = 0;
         totalExp = 0;
         SaveExpData(totalExp);
+        // Back below the top level, the display is updated again.
+        maxlevelison = true;
         Renderer();
     }
 

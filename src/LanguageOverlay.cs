@@ -86,6 +86,8 @@ public class LanguageOverlay : MonoBehaviour, IScreen
 
         gameObject.SetActive(true);
         LoadButtons();
+        // Each opening starts the list at the top again.
+        scrollRect.verticalNormalizedPosition = 1;
 
         if (!up)
         {

@@ -406,9 +406,9 @@ public class MainMenu : MonoBehaviour
             if (screenStack.Count > 0)
                 screenStack.Peek().FadeIn(true);
         }
-        // Unlike UpdateBackAndSettingsButton, this ignores the browser depth and always resets the
-        // buttons to the root state once the stack is empty.
-        if (screenStack.Count == 0)
+        // As in UpdateBackAndSettingsButton, the buttons go back to the root state once the stack is
+        // empty at the browser's root; inside a folder the back button stays.
+        if (screenStack.Count == 0 && Data.DH.I.IsAtRoot())
         {
             backButton.gameObject.SetActive(false);
             settingsButton.gameObject.SetActive(true);

@@ -57,4 +57,10 @@ public class ServerList
         internalServers.Add(server);
         File.WriteAllText(AddedServersPath, JsonConvert.SerializeObject(internalServers, Formatting.Indented));
     }
+
+    public void RemoveInternalServer(ServerData server)
+    {
+        internalServers.Remove(server);
+        File.WriteAllText(AddedServersPath, JsonConvert.SerializeObject(internalServers, Formatting.Indented));
+    }
 }

@@ -44,10 +44,12 @@ public class UserOverlay : MonoBehaviour, IScreen
         mainMenu.SetLoading(true);
 
         // A new server is added to the list and copied into the preferences, and IsNew is cleared,
-        // before the login is sent, so later visits hide the server fields.
+        // before the login is sent, so later visits hide the server fields. A connection error
+        // undoes the first and the last.
+        ServerData newServer = null;
         if (Preferences.Instance.WebPreferences.IsNew)
         {
-            ServerData newServer = new ServerData();
+            newServer = new ServerData();
             newServer.ServerName = servernameInput.text;
             newServer.Hostname = urlInput.text;
             newServer.Port = portInput.text;
@@ -101,6 +103,15 @@ public class UserOverlay : MonoBehaviour, IScreen
             {
                 errorLabel.gameObject.SetActive(true);
                 errorLabel.text = SmartLocalization.LanguageManager.Instance.GetTextValue("connectionError");
+
+                // A new server that cannot be reached is not kept, and its fields are read again
+                // on the next try, so a mistyped host or port can be corrected.
+                if (newServer != null)
+                {
+                    ServerList.Instance.RemoveInternalServer(newServer);
+                    Preferences.Instance.WebPreferences.IsNew = true;
+                    Preferences.Instance.Save();
+                }
 
                 interactionBackground.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, 175);
                 LayoutRebuilder.MarkLayoutForRebuild(interactionBackground);

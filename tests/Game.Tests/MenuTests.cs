@@ -181,8 +181,11 @@ public class MenuTests
         {
             game.Do("click OfflineButton", "wait 1", "click SettingsButton", "wait 1", "click ServerEntry", "wait 1");
             Assert.Equal("ServerAddress: \"http://127.0.0.1:5080\"", game.Line("ServerAddress"));
+            // A mistyped port fails to connect, and the corrected one is used on the next try.
             game.Do("click NewServerButton", "wait 1", "type ServerNameInput School", "type ServerUrlInput http://127.0.0.1",
-                "type ServerPortInput " + server.BaseAddress.Port, "type ServerUserName student", "type ServerPassword chemistry", "click ConnectButton");
+                "type ServerPortInput 1", "type ServerUserName student", "type ServerPassword chemistry", "click ConnectButton");
+            game.WaitUntil(() => game.Line("UserError") == "UserError: \"The server cannot be reached.\"", "the connection error");
+            game.Do("type ServerPortInput " + server.BaseAddress.Port, "click ConnectButton");
             game.WaitUntil(() => game.Line("AcceptDataProtectionButton") != null, "the data protection overlay");
             Assert.Equal(server.BaseAddress.Port.ToString(), Preferences.Instance.WebPreferences.Port);
             game.Do("wait 1", "click AcceptDataProtectionButton");
@@ -192,6 +195,7 @@ public class MenuTests
             game.WaitUntil(() => game.Line("SettingsButton") != null, "the signed-in menu");
             game.Do("click SettingsButton", "wait 1", "click ServerEntry", "wait 1");
             Assert.Equal("ServerButton(Clone)#2: button \"School\"", game.Line("ServerButton(Clone)#2"));
+            Assert.Null(game.Line("ServerButton(Clone)#3"));
             game.Do("click ServerButton(Clone)#1", "wait 1");
             Assert.Null(game.Line("ServerUrlInput"));
             Assert.NotNull(game.Line("ServerUserName"));
