@@ -240,9 +240,11 @@ namespace Data
                       ErrorMessage = "";
 
                       // The old file is deleted only after a successful fetch. Delete sets DELETED
-                      // and clears exerciseChangedCallback, so the notifications after it reach no
-                      // listener.
+                      // and clears exerciseChangedCallback, so the listener is set again for the
+                      // notifications after it.
+                      ExerciseChanged listener = exerciseChangedCallback;
                       this.Delete();
+                      exerciseChangedCallback = listener;
                       this.Exercise = exercise;
                       name = this.Exercise.Name;
                       position = this.Exercise.Position;

@@ -145,7 +145,8 @@ namespace Data {
         public void DeleteExercise(ExerciseFile exercise) {
             exercise.Delete();
             // Removes every entry with this id, not just the given instance.
-            this.Files.RemoveAll(file => file.Id == exercise.Id);
+            lock (this.fileSync)
+                this.Files.RemoveAll(file => file.Id == exercise.Id);
 
             this.ExecuteExerciseGroupChangedCallback();
         }
@@ -300,6 +301,10 @@ namespace Data {
             // locale names and position. Only its children and files are replaced by the remote
             // ones.
             ExerciseFolderProvider.FetchRemoteExerciseGroup(this.Id == "classroom" ? this.AliasId : this.Id, delegate(Exception exception, ExerciseFolder exerciseFolder) {
+                // A failed fetch leaves the folder empty, as the Delete above made it.
+                if (exception != null)
+                    return;
+
                 if (this.Id != "classroom") {
                     this.name = exerciseFolder.Name;
                     this.localeName = exerciseFolder.localeName;
@@ -466,7 +471,7 @@ namespace Data {
         }
 
         public ExerciseFolder FindAlias(string aliasId) {
-            ExerciseFolder found = this.FindFolderInFolder(aliasId);
+            ExerciseFolder found = this.FindAliasInFolder(aliasId);
 
             if (found != null)
                 return found;

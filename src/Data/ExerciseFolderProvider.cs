@@ -205,6 +205,7 @@ namespace Data {
                                     if(finishedCallback != null) {
                                         finishedCallback(exceptionMe, null, null);
                                     }
+                                    return;
                                 }
                                 
                                 // Demo entries come first and the first value per key is kept, so
@@ -237,12 +238,13 @@ namespace Data {
                 locale,
                 delegate (Exception exceptionDemo, string localeDemo, Dictionary<string, string> localeInfoDemo) {
                     
-                    // The callback only fires on success, so a failed download never reaches the
-                    // caller here.
+                    // A failed download reaches the caller with its error.
                     if(exceptionDemo == null) {
                         if(finishedCallback != null) {
                             finishedCallback(exceptionDemo, localeDemo, localeInfoDemo);
                         }
+                    } else if(finishedCallback != null) {
+                        finishedCallback(exceptionDemo, null, null);
                     }
                 },
                 true);

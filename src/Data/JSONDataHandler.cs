@@ -120,6 +120,7 @@ namespace Data
 		void OnDisable () {
 			LanguageManager.Instance.OnChangeLanguage -= LanguageHasChanged;
 			SceneManager.sceneLoaded -= OnLevelFinishedLoading;
+			ConnectionStateHandler.Instance.ConnectionStateChange -= StateChanged;
 		}
 
 		void OnLevelFinishedLoading(Scene scene, LoadSceneMode mode) {
@@ -201,9 +202,9 @@ namespace Data
 
 		public void UpdateFromServer ()
 		{
-			// This key uses only the time of day with no random part, so two calls within one
-			// clock tick clash.
-			int requestHashDemo = (nameof(UpdateFromServer) + "Demo" + DateTime.Now.TimeOfDay.ToString ()).GetHashCode ();
+			// The time of day plus a random value make the key unlikely to clash within one clock
+			// tick.
+			int requestHashDemo = (nameof(UpdateFromServer) + "Demo" + DateTime.Now.TimeOfDay.ToString () + UnityEngine.Random.value.ToString ()).GetHashCode ();
 			string langCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
 			var requestDemo = ExerciseFolderProvider.FetchRemoteDemoExerciseGroup (langCode, (ex, ef) => {
 				if (ex == null && ef != null) {
@@ -232,6 +233,9 @@ namespace Data
 						if (folder.AliasId == ef.Id) { // remote files with same master
 							MergeWithGroup (folder.Id, ef, true, true);
 							root.FindFolderInFolder (CLASSROOM_ID).LoadExercises (new RemoteExerciseProvider (fileDirectory), langCode);
+							lock (requestSync) {
+								openRequests.Remove (requestHash);
+							}
 							return;
 						} else { // remote files with new master
 							// A different group id clears the classroom's contents before the new
@@ -248,7 +252,7 @@ namespace Data
 					}
 
 					// The merge runs for both new and replaced classrooms; the reuse path returned
-					// earlier and skips the request cleanup below.
+					// earlier, after its own request cleanup.
 					MergeWithGroup (folder.Id, ef, false, true);
 					root.FindFolderInFolder (CLASSROOM_ID).LoadExercises (new RemoteExerciseProvider (fileDirectory), langCode);
 				}

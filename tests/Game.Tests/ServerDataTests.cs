@@ -75,6 +75,13 @@ public class ServerDataTests
             DH.I.UpdatePaths(new List<object> { "g-class-7a", "g-class-7a-acids" });
             game.WaitUntil(() => DH.I.ExerciseLocallyAvailable("class2") && DH.I.ExerciseById("class2").State == ExerciseState.ES_NEW, "the refreshed exercise");
             Assert.Equal(ExerciseState.ES_NEW, DH.I.ExerciseById("class1").State);
+
+            // With the server gone, the refresh fails without a script error.
+            await server.StopAsync();
+            DH.I.UpdatePaths(new List<object> { "g-class-7a", "g-class-7a-acids" });
+            DateTime end = DateTime.Now.AddSeconds(1);
+            game.WaitUntil(() => DateTime.Now > end, "the failed refresh");
+            game.AssertNoScriptErrors();
         }
     }
 
