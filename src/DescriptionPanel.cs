@@ -72,8 +72,12 @@ public class DescriptionPanel : MonoBehaviour
                 {
                     // Only parse or cast errors fall back to plain text. Any other exception is
                     // rethrown.
-                    if (e is JsonException || e is InvalidOperationException)
+                    if (e is JsonException || e is InvalidOperationException || e is InvalidCastException)
                     {
+                        // Items built before the failure are removed, so only the text shows.
+                        foreach (GameObject g in descriptionObjects)
+                            Destroy(g);
+
                         //display text
                         Text descriptionText = Text.Instantiate(descriptionTextPrefab);
                         descriptionText.text = d;

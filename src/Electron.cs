@@ -117,9 +117,8 @@ public class Electron : Draggable
 
                     if(Sink.HasSome)
                     {
-                        // Frees the current slot only if it is the one hit again; a different
-                        // previous slot is not released here.
-                        if(Sink.Map(v => v == hitSink, () => false)) {
+                        // Frees the previous slot when the electron moves on to another one.
+                        if(Sink.Map(v => v != hitSink, () => false)) {
                             Sink.ExecSome(s => s.Removed(this));
                         }
                     }
@@ -130,14 +129,15 @@ public class Electron : Draggable
             }
         }
 
-        // No free slot under the pointer: the held slot is released, but Sink still holds it until
-        // the next assignment.
+        // No free slot under the pointer: the held slot is released once, and the electron holds
+        // no slot until it is over a free one again.
         if(Sink.HasSome)
         {
             Sink.ExecSome(s => s.Removed(this));
             if(Preferences.Instance.VibPreferences.Vibrate) { 
                 Handheld.Vibrate();
             }
+            Sink = Option<ElectronSink>.None;
         }
     }
 

@@ -97,9 +97,8 @@ public class GameLogic : MonoBehaviour
                              {
                                  LinearBond bond = bonds[i];
                                  // Removing matched ids from changes leaves only the bonds that
-                                 // still need creating in the loop below. changes is the step's
-                                 // own dictionary, so those entries are removed from the step data
-                                 // as well.
+                                 // still need creating in the loop below. ForwardChanges builds a
+                                 // new dictionary on every call, so the step data keeps them.
                                  if (changes.ContainsKey(bond.Id))
                                  {
                                      bond.gameObject.GetComponent<CapsuleCollider>().enabled = true;
@@ -1131,12 +1130,21 @@ public class GameLogic : MonoBehaviour
     {
         if (sequenceStepIsApplied)
         {
+            // Played once the running step is done, so finished still runs.
+            StartCoroutine(PlaySequenceToAfterStep(stateIndex, finished));
             return;
         }
 
         playingSequence = true;
 
         IterateToState(stateIndex, finished);
+    }
+
+    System.Collections.IEnumerator PlaySequenceToAfterStep(uint stateIndex, System.Action finished)
+    {
+        while (sequenceStepIsApplied)
+            yield return null;
+        PlaySequenceTo(stateIndex, finished);
     }
 
     /// <summary>
@@ -1638,8 +1646,8 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Pops every entry, newest first, and reverts it. The returned bond ids are in pop order
-    /// (newest first).
+    /// Pops every entry, newest first, and reverts it. The returned bond ids are in push order
+    /// (oldest first), so reapplying them keeps the original sequence.
     /// </summary>
     private List<uint> ClearDeformationStack(uint structId, Stack<Tuple<uint, Deformation>> stack, StructAndAtomState state)
     {
@@ -1650,7 +1658,7 @@ public class GameLogic : MonoBehaviour
         {
             Tuple<uint, Deformation> deformation = stack.Pop();
             deformation.Unpack(out uint bondId, out Deformation sDeformation);
-            deformedBonds.Add(bondId);
+            deformedBonds.Insert(0, bondId);
             RevertDeformation(sDeformation, state);
         }
         return deformedBonds;

@@ -141,6 +141,8 @@ public class Sink : MonoBehaviour, IAtom
         // A 0.1 s delay per hop makes the finish effect spread outward from neighbour to
         // neighbour.
         yield return new WaitForSeconds(0.1f);
+        if (descriptor == null)
+            yield break;
         foreach (AtomDescriptor neighbor in descriptor.connectedAtoms.Keys)
         {
             if (gameLogic.AtomDescriptorToAtom.ContainsKey(neighbor))

@@ -231,8 +231,10 @@ public class TouchInput : MonoBehaviour {
         moveObject = null;
         isPanning = false;
         ignorePan = false;
-        // After a drag or zoom, lastDragDist is zero, so no spin is left behind.
+        // After a drag or zoom, lastDragDist is zero, so no spin is left behind. It is cleared
+        // once used, so an ignored pan from a screen edge does not spin the camera again.
         myCamera.RotationSpeed = lastDragDist * .1f;
+        lastDragDist = Vector2.zero;
     }
 
     public void Swipe(TKSwipeRecognizer swipe)
@@ -258,10 +260,14 @@ public class TouchInput : MonoBehaviour {
 
     public void StateChanged(ConnectionStateHandler.ConnectionState oldState, ConnectionStateHandler.ConnectionState newState)
     {
-        // Switching to remote mode ends any drag in progress. moveObject is not cleared here.
+        // Switching to remote mode ends any drag in progress, so the next pan starts afresh.
         if(newState == ConnectionStateHandler.ConnectionState.remoteMode)
         if (moveObject != null)
+        {
             moveObject.DragEnd(Vector3.zero);
+            moveObject = null;
+            isPanning = false;
+        }
     }
 
     void OnDestroy()

@@ -93,11 +93,14 @@ public class UIRoot : MonoBehaviour
         }
 
         // Checked every frame, so the gameLogic object follows the description panel no matter
-        // which path opened or closed it.
+        // which path opened or closed it, and touch input locked by ShowInfo is unlocked again.
         if (descriptionToggle.IsPanelActive && gameLogic.gameObject.activeSelf)
             gameLogic.gameObject.SetActive(false);
         else if (!descriptionToggle.IsPanelActive && !gameLogic.gameObject.activeSelf)
+        {
             gameLogic.gameObject.SetActive(true);
+            TouchInput.Instance.LockInput(false);
+        }
     }
 
     public void StateChanged(ConnectionStateHandler.ConnectionState oldState, ConnectionStateHandler.ConnectionState newState)
@@ -301,6 +304,7 @@ public class UIRoot : MonoBehaviour
     {
         TouchInput.Instance.LockInput(true);
         ActivateSettingsPanel(false);
+        ActivateAtomPanel(false);
 
         // The exercise information is filled in on the first call and reused after that.
         if (descriptionPanel.Description.HasNone)
@@ -313,6 +317,7 @@ public class UIRoot : MonoBehaviour
     public void ShowFunFacts()
     {
         ActivateSettingsPanel(false);
+        ActivateAtomPanel(false);
 
         if (descriptionPanel.FunFacts.HasNone)
         {

@@ -75,6 +75,11 @@ public class ReactionTests
             Assert.Equal("Sink_5: slot Cl (full) at 755 400", game.Line("Sink_5"));
             game.Do("click NextStepButton 1.2", "wait 8");
             Assert.Equal(3, StateIndex);
+
+            // A reset while a step still moves waits for it, then rewinds.
+            game.Do("click PreviousStepButton", "wait 0.2", "click SettingsButton", "click ResetButton", "wait 4");
+            Assert.Equal(0, StateIndex);
+            Assert.Equal("Sink_5: slot Cl (empty) at 755 400", game.Line("Sink_5"));
         }
     }
 
@@ -96,7 +101,14 @@ public class ReactionTests
             Assert.Equal(3, StateIndex);
             Assert.Equal(water, game.PositionOf("Atom_1"));
 
-            game.Do("wait 1", "tap 630 400", "wait 3", "drag 578 400 682 435", "wait 1", "tap 630 400", "wait 4");
+            // An electron let go beside the slots stays there, in no slot, and can be taken back.
+            game.Do("wait 1", "tap 630 400", "wait 3", "drag 578 400 578 300", "wait 1");
+            Assert.Equal("A1E2: electron slot (empty) at 578 400", game.Line("A1E2"));
+            Assert.Equal("A1E3: electron slot (empty) at 578 365", game.Line("A1E3"));
+            game.Do("drag 578 300 578 400", "wait 1");
+            Assert.Equal("A1E2: electron slot (full) at 578 400", game.Line("A1E2"));
+
+            game.Do("drag 578 400 682 435", "wait 1", "tap 630 400", "wait 4");
             Assert.Equal(4, StateIndex);
             Assert.Equal("Bond_12: bond of order 0 at 630 400", game.Line("Bond_12"));
             Assert.NotNull(GameObject.Find("Struct_3"));

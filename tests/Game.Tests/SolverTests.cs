@@ -115,6 +115,11 @@ public class SolverTests
             game.Do("click BackButton", "wait 1");
             Assert.Null(game.Line("CloseDescriptionButton"));
 
+            // The information closed with Back leaves the molecule turnable.
+            game.Do("click InfoButton", "wait 1", "click BackButton", "wait 3", "drag 640 200 700 200", "wait 1");
+            Assert.NotEqual(new Vector2(507, 400), game.PositionOf("Sink_2"));
+            game.Do("tap 640 200", "tap 640 200", "wait 1");
+
             // Swipes from the screen's edges open the settings and the atom panel.
             game.Do("drag 1250 400 900 400", "wait 1");
             Assert.NotNull(game.Line("ResetButton"));
@@ -157,6 +162,9 @@ public class SolverTests
             Vector2 turned = game.PositionOf("Sink_2");
             Assert.NotEqual(new Vector2(507, 400), turned);
             game.Do("tap 640 200", "tap 640 200", "wait 1");
+            Assert.Equal(new Vector2(507, 400), game.PositionOf("Sink_2"));
+            // Swipes from the edge after a turn leave the molecule still.
+            game.Do("drag 1250 400 900 400", "wait 1", "drag 1250 400 900 400", "wait 1");
             Assert.Equal(new Vector2(507, 400), game.PositionOf("Sink_2"));
 
             game.Do("pinch 640 400 200 400", "wait 1");
