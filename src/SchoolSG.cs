@@ -3,7 +3,7 @@ using UnityEngine;
 public class SchoolSG : IShaderGenerator
 {
     /// <summary>
-    /// Nothing in the shown provider chooses this generator.
+    /// JsonShaderProvider never chooses this generator.
     /// </summary>
     public void SetShader(Material m)
     {

@@ -132,7 +132,7 @@ public class TransformationUtil : MonoBehaviour {
         }
         else if(toTranslate == TransformationType.Bonds)
         {
-            duration = ROTATION_TIME / speed;
+            duration = BOND_ADJUST_TIME / speed;
             easeFunc = Easing.easeInOutQuadratic;
         }
         duration = duration / 1000;
@@ -184,7 +184,7 @@ public class TransformationUtil : MonoBehaviour {
     {
         // Each half gets half the time: fade out, change the connector count while the bonds are
         // invisible, then fade in. At speed 1 this is 0.35 s each way.
-        float duration = (ROTATION_TIME / (2 * speed)) / 1000;
+        float duration = (BOND_CHANGE_TIME / (2 * speed)) / 1000;
         StartCoroutine(FadeOut(bonds, duration, delegate
         {
             for (int i = 0; i < bonds.Count; i++)
