@@ -99,9 +99,9 @@ public class CardBrowser : MonoBehaviour {
 
 		//HACK
 		{
-			ScrollableCard card2 = card.GetComponent <ScrollableCard>();
-			if (card2 != null) {
-				card2.Init ();
+			ScrollableCard scrollableCard = card.GetComponent <ScrollableCard>();
+			if (scrollableCard != null) {
+				scrollableCard.Init ();
 			}
 		}
 	}

@@ -103,11 +103,11 @@ public class ExerciseBrowser : MonoBehaviour
 		rt.offsetMax = Vector2.zero;
 		AddCards(rootCardBrowser, exerciseGroup);
 
-		var egbl = rootCardBrowser.GetComponent<ExerciseBrowserLevel>();
-		egbl.ExerciseGroupName = exerciseGroup.Name;
+		var level = rootCardBrowser.GetComponent<ExerciseBrowserLevel>();
+		level.ExerciseGroupName = exerciseGroup.Name;
 		// The level name has to be set before UpdateScreen, because FadeIn reads it for the header
 		// text.
-		mainMenu.UpdateScreen(egbl);
+		mainMenu.UpdateScreen(level);
 		
 		rootCardBrowser.ResetScroll();
 	}
@@ -137,13 +137,13 @@ public class ExerciseBrowser : MonoBehaviour
 
 		
 		// Counterdata for Menu
-		int CountEx = CountExercises(exerciseGroup);
-		int CountcEx = CountcompletedExercises(exerciseGroup);
+		int exerciseCount = CountExercises(exerciseGroup);
+		int completedCount = CountcompletedExercises(exerciseGroup);
 		
 		// The two menu calls take their counts in opposite order: completed first here, total
 		// first in fill.
-		mainMenu.MenucounterandCompleted(CountcEx, CountEx);
-		mainMenu.fill(CountEx, CountcEx);
+		mainMenu.MenucounterandCompleted(completedCount, exerciseCount);
+		mainMenu.fill(exerciseCount, completedCount);
 	}
 
 
@@ -158,13 +158,13 @@ public class ExerciseBrowser : MonoBehaviour
 		// Counterdata for exerciseGroupCard
 		var group = Data.DH.I.ExerciseGroupById(exerciseGroupId);
 
-		int CountEx = CountExercises(group);
-		int CountcEx = CountcompletedExercises(group);
+		int exerciseCount = CountExercises(group);
+		int completedCount = CountcompletedExercises(group);
 
 		//check if the group is completed and add a sprite 
-		card.SetGroupFinished(CountcEx == CountEx);
+		card.SetGroupFinished(completedCount == exerciseCount);
 		//check: how many Levels are completed
-		card.ShowCompledExercises(CountcEx, CountEx);
+		card.ShowCompledExercises(completedCount, exerciseCount);
 	}
 
 	
@@ -200,22 +200,21 @@ public class ExerciseBrowser : MonoBehaviour
 	}
 
 	//Exercise counter
-	public int CountExercises(Data.ExerciseGroup exGroupcount)
+	public int CountExercises(Data.ExerciseGroup exGroup)
 	{
 		int count = 0;
 
 		
-		for (int i = 0; i < exGroupcount.ExerciseIds.Count; i++)
+		for (int i = 0; i < exGroup.ExerciseIds.Count; i++)
 		{
 			count++;
 		}
 
-		for (int i = 0; i < exGroupcount.ExerciseGroupIds.Count; i++)
+		for (int i = 0; i < exGroup.ExerciseGroupIds.Count; i++)
 		{
-			var exGroupId = exGroupcount.ExerciseGroupIds[i];
+			var exGroupId = exGroup.ExerciseGroupIds[i];
 
-			int data = CountExercises(Data.DH.I.ExerciseGroupById(exGroupId));
-			count += data;
+			count += CountExercises(Data.DH.I.ExerciseGroupById(exGroupId));
 		}
 
 		return count;
@@ -223,27 +222,26 @@ public class ExerciseBrowser : MonoBehaviour
 
 	}
 	//how many exercises are completed in group?
-	public int CountcompletedExercises(Data.ExerciseGroup exGroupcompleted)
+	public int CountcompletedExercises(Data.ExerciseGroup exGroup)
 	{
-		int Ccount = 0;
+		int completedCount = 0;
 
-		for (int i = 0; i < exGroupcompleted.ExerciseIds.Count; i++)
+		for (int i = 0; i < exGroup.ExerciseIds.Count; i++)
 		{
 			
-			var ex = Data.DH.I.ExerciseById(exGroupcompleted.ExerciseIds[i]);
+			var ex = Data.DH.I.ExerciseById(exGroup.ExerciseIds[i]);
 			if (ex != null && ex.State == Data.ExerciseState.ES_SOLVED_VALID)
 			{
-				Ccount++;
+				completedCount++;
 			}
 		}
-		for (int i = 0; i < exGroupcompleted.ExerciseGroupIds.Count; i++)
+		for (int i = 0; i < exGroup.ExerciseGroupIds.Count; i++)
 		{
-			var exGroupId = exGroupcompleted.ExerciseGroupIds[i];
+			var exGroupId = exGroup.ExerciseGroupIds[i];
 
-			int data = CountcompletedExercises(Data.DH.I.ExerciseGroupById(exGroupId));
-			Ccount += data;
+			completedCount += CountcompletedExercises(Data.DH.I.ExerciseGroupById(exGroupId));
 		}
-		return Ccount;
+		return completedCount;
 	}
 
 
@@ -254,8 +252,8 @@ public class ExerciseBrowser : MonoBehaviour
 		//Check for sprite 
 		var exercise = Data.DH.I.ExerciseById(exerciseId);
 		// A missing exercise counts as not solved, so its completion sprite stays hidden.
-		bool end = exercise != null && exercise.State == Data.ExerciseState.ES_SOLVED_VALID;
-		card.Iconison(end);
+		bool solved = exercise != null && exercise.State == Data.ExerciseState.ES_SOLVED_VALID;
+		card.Iconison(solved);
 
 		card.ExerciseId = exerciseId;
 		cardBrowser.AddCard(card.transform as RectTransform);

@@ -74,9 +74,9 @@ public class ExerciseGroupCard : MonoBehaviour
         spriteG.SetActive(finished);
     }
 
-    public void ShowCompledExercises(int iscompleted, int iscounted) //Counter for completed / all in the folder
+    public void ShowCompledExercises(int completed, int total) //Counter for completed / all in the folder
     {
         // Example: 3 of 7 solved shows "3/7".
-        countandCompletedText.text = iscompleted + "/" + iscounted;
+        countandCompletedText.text = completed + "/" + total;
     }
 }

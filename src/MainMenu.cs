@@ -126,12 +126,12 @@ public class MainMenu : MonoBehaviour
                     {
                         // A failed authentication takes the same route as having no token; the two
                         // branches must stay identical.
-                        bool showS = false;
+                        bool startShown = false;
                         if (showStart)
                         {
                             Data.DH.I.ManualUpdateHandling = false;
                             showStart = false;
-                            showS = StartScreen();
+                            startShown = StartScreen();
                         }
 
                         if (ConnectionStateHandler.ConnectionState.offlineUse !=
@@ -140,7 +140,7 @@ public class MainMenu : MonoBehaviour
                             // The server update is skipped when offline use is chosen or the start
                             // screen just opened, so no request runs before the user has signed
                             // in.
-                            if (!WAS.Instance.UseOffline && !showS)
+                            if (!WAS.Instance.UseOffline && !startShown)
                             {
                                 if (!Preferences.Instance.DataProtectionPreferences
                                     .AcceptedCurrentDataProtectionRegulation)
@@ -165,17 +165,17 @@ public class MainMenu : MonoBehaviour
         {
             // No stored token, or already authenticated: the same decision made without waiting on
             // the server.
-            bool showS = false;
+            bool startShown = false;
             if (showStart)
             {
                 Data.DH.I.ManualUpdateHandling = false;
                 showStart = false;
-                showS = StartScreen();
+                startShown = StartScreen();
             }
 
             if (ConnectionStateHandler.ConnectionState.offlineUse != ConnectionStateHandler.Instance.CurrentState)
             {
-                if (!WAS.Instance.UseOffline && !showS)
+                if (!WAS.Instance.UseOffline && !startShown)
                 {
                     if (!Preferences.Instance.DataProtectionPreferences.AcceptedCurrentDataProtectionRegulation)
                     {
@@ -226,16 +226,16 @@ public class MainMenu : MonoBehaviour
     {
         // Returns true only when the start overlay was actually shown; callers use this to hold
         // back the server update.
-        bool showS = false;
+        bool startShown = false;
         if (!ServerConnection.Instance.IsAuthenticated)
         {
             topBar.gameObject.SetActive(false);
             percentageBar.gameObject.SetActive(false);
             ShowScreen(startOverlay);
-            showS = true;
+            startShown = true;
         }
 
-        return showS;
+        return startShown;
     }
 
     //shows the page to register a new account
@@ -528,7 +528,7 @@ public class MainMenu : MonoBehaviour
     {
         // Taken before anything is cleared, because it decides below whether stored preferences
         // are wiped.
-        bool user = Preferences.Instance.WebPreferences.AccessToken != null ||
+        bool signedIn = Preferences.Instance.WebPreferences.AccessToken != null ||
                     Preferences.Instance.WebPreferences.FacebookOAuth ||
                     Preferences.Instance.WebPreferences.UserName != null;
         
@@ -553,7 +553,7 @@ public class MainMenu : MonoBehaviour
         }
         
         //delete stored preferences
-        if (user || WAS.Instance.UseOffline)
+        if (signedIn || WAS.Instance.UseOffline)
         {
             // Clears both the app's preference store and Unity's PlayerPrefs.
             Preferences.Instance.DeleteAll();
@@ -597,20 +597,20 @@ public class MainMenu : MonoBehaviour
     {
     }
 
-    public void MenucounterandCompleted(int iscompleted, int iscounted)
+    public void MenucounterandCompleted(int completed, int total)
     {
         // Shows progress such as "3/10", completed before counted.
-        counterMenuText.text = iscompleted.ToString() + "/" + iscounted.ToString();
+        counterMenuText.text = completed.ToString() + "/" + total.ToString();
     }
 
 
 
-    public void fill(int isfilled, int completedtofill)
+    public void fill(int total, int completed)
     {
         // The maximum is set first so that the value is not clamped to an old, smaller maximum.
-        myslider.maxValue = isfilled;
+        myslider.maxValue = total;
 
-        myslider.value = completedtofill;
+        myslider.value = completed;
 
     }
 
