@@ -16,7 +16,7 @@ public class ExpHandler : MonoBehaviour
     public float time = 50f;   
     public float timeLeft;
     public float timebeforstart;
-     private bool maxlevelison = true;
+     private bool belowMaxLevel = true;
     public Text headerofprogressText;
     public Text levelprozent;
     public Text currentlevelText;
@@ -90,9 +90,9 @@ public class ExpHandler : MonoBehaviour
     }
 
 
-    static void SaveExpData(int expDataSlot)
+    static void SaveExpData(int exp)
     {
-        PlayerPrefs.SetInt("totalexp_expDataSlot", expDataSlot);
+        PlayerPrefs.SetInt("totalexp_expDataSlot", exp);
         // Writes to disk immediately so exp survives the app being killed.
         PlayerPrefs.Save();
     }
@@ -129,8 +129,7 @@ public class ExpHandler : MonoBehaviour
     public string LvlToTitle(int lvl)
     {
         // Title index is level minus one, capped at the last name.
-        string title = levelNames[Mathf.Min(lvl - 1, levelNames.Length - 1)];
-        return title;
+        return levelNames[Mathf.Min(lvl - 1, levelNames.Length - 1)];
     }
     /// <summary>
     /// Returns the fraction of the current level reached, rounded to two decimals; at the top level
@@ -143,8 +142,7 @@ public class ExpHandler : MonoBehaviour
         if (currentLevel < levelThresholds.Length - 1)
         {
             // Example: exp 150 is between 100 and 300, so 1 - 150/200 = 0.25.
-            float progress = (float)(Math.Round(1 - ((float)levelThresholds[currentLevel + 1] - (float)exp) / ((float)levelThresholds[currentLevel + 1] - (float)levelThresholds[currentLevel]),2));
-            return progress;
+            return (float)(Math.Round(1 - ((float)levelThresholds[currentLevel + 1] - (float)exp) / ((float)levelThresholds[currentLevel + 1] - (float)levelThresholds[currentLevel]),2));
         }
         else
         {
@@ -171,7 +169,7 @@ public class ExpHandler : MonoBehaviour
         totalExp = 0;
         SaveExpData(totalExp);
         // Back below the top level, the display is updated again.
-        maxlevelison = true;
+        belowMaxLevel = true;
         Renderer();
     }
 
@@ -179,18 +177,18 @@ public class ExpHandler : MonoBehaviour
     {
         int Level = ExpToLevl((int)animatedexp);
         string LvlTitle = LvlToTitle(ExpToLevl((int)animatedexp));
-        // Must run before the maxlevelison check: at the cap it turns the flag off, so the slider
+        // Must run before the belowMaxLevel check: at the cap it turns the flag off, so the slider
         // block below never reads threshold index 20.
         float Prozent = GetProgress((int)animatedexp);
-        int TotalLife = this.Level(ExpToLevl((int)animatedexp));
+        int levelNumber = this.Level(ExpToLevl((int)animatedexp));
         Prozent *= 100;
-        if (maxlevelison)
+        if (belowMaxLevel)
         {
             headerofprogressText.text = LvlTitle;
             levelprozent.text = Prozent + "%";
             // Adding back the one Level subtracted gives the level number shown.
-            TotalLife = TotalLife + 1;
-            currentlevelText.text = "Lvl: " + TotalLife;
+            levelNumber = levelNumber + 1;
+            currentlevelText.text = "Lvl: " + levelNumber;
             // The slider spans the current level's exp range, e.g. 100 to 300 for level 2.
             mylevelslider.maxValue = levelThresholds[Level];
             mylevelslider.minValue = levelThresholds[Level - 1];
@@ -215,7 +213,7 @@ public class ExpHandler : MonoBehaviour
     }
     public void Maxlevel()
     {
-        maxlevelison = false;
+        belowMaxLevel = false;
         currentlevelText.text = "max Lvl";
         levelprozent.text = "100%";
         mylevelslider.maxValue = 1;
