@@ -60,7 +60,7 @@ public class ConnectionOverlay : MonoBehaviour, IScreen {
 
 	private void AddServerButton(ServerData server)
 	{
-		ServerButton b = (ServerButton)Instantiate (serverButtonPrefab);
+		ServerButton b = Instantiate (serverButtonPrefab);
 		b.Server = server;
 		// Passing false keeps the prefab's local layout under the list instead of its world
 		// position.

@@ -45,20 +45,20 @@ public class GroupLoader {
     /// </summary>
     private static void DownloadSpecialExerciseGroup(string group, string langCode, GroupDownloadFinished finishedCallback)
     {
-        ServerConnection.Instance.DownloadExerciseGroup(group, langCode, delegate (Exception ex1, Dictionary<string, object> egj1)
+        ServerConnection.Instance.DownloadExerciseGroup(group, langCode, delegate (Exception exception, Dictionary<string, object> groupJSON)
         {
-            if (ex1 != null)
+            if (exception != null)
             {
                 if (finishedCallback != null)
                 {
-                    finishedCallback(ex1, null);
+                    finishedCallback(exception, null);
                 }
                 return;
             }
             // Without an id there is nothing to follow, so DOWNLOAD_ERROR is reported.
-            if (egj1.ContainsKey("id"))
+            if (groupJSON.ContainsKey("id"))
             {
-                DownloadExerciseGroup(egj1["id"].ToString(), langCode, finishedCallback);
+                DownloadExerciseGroup(groupJSON["id"].ToString(), langCode, finishedCallback);
             }
             else
             {

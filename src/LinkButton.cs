@@ -32,10 +32,10 @@ public class LinkButton : MonoBehaviour {
 		// nothing changes.
 		if (preferredHeightSet == 1)
         {
-            var graphics = GetComponents<LayoutElement>();
-            foreach(var graphic in graphics)
+            var layoutElements = GetComponents<LayoutElement>();
+            foreach(var layoutElement in layoutElements)
             {
-                graphic.preferredHeight = text.preferredHeight + 10;
+                layoutElement.preferredHeight = text.preferredHeight + 10;
             }
             preferredHeightSet++;
         }

@@ -211,9 +211,9 @@ public class RegisterOverlay : MonoBehaviour, IScreen
 	private Uri RegisterServerURI()
 	{
 		ServerData server = ServerList.Instance.Servers.First ();
-		string cl = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
-		if (cl == "de") {
-			return new Uri (server.Hostname + "/" + cl + "/register");
+		string languageCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+		if (languageCode == "de") {
+			return new Uri (server.Hostname + "/" + languageCode + "/register");
 		} else {
 			return new Uri (server.Hostname + "/en/register");
 		}
