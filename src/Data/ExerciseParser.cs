@@ -227,14 +227,11 @@ namespace Data
                     Vector3 p;
                     // Commas are turned into dots so that positions written with a decimal comma
                     // still parse under the invariant culture.
-                    string a = pos[0].ToString().Replace(",", ".");
-                    p.x = Convert.ToSingle(a, CultureInfo.InvariantCulture);
-                    string b = pos[1].ToString().Replace(",", ".");
-                    p.y = Convert.ToSingle(b, CultureInfo.InvariantCulture);
-                    string c = pos[2].ToString().Replace(",", ".");
+                    p.x = Convert.ToSingle(pos[0].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
+                    p.y = Convert.ToSingle(pos[1].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                     // The z axis is negated when reading positions; translations, rotations and
                     // adjustments flip their axes the same way, so all must change together.
-                    p.z = -Convert.ToSingle(c, CultureInfo.InvariantCulture);
+                    p.z = -Convert.ToSingle(pos[2].ToString().Replace(",", "."), CultureInfo.InvariantCulture);
                     ba.pos = p;
 
                     if(atom.ContainsKey("atype") && atom["atype"].ToString() == "slot") {
@@ -305,14 +302,14 @@ namespace Data
             foreach (object _cand in json["catoms"] as List<object>)
             {
                 Dictionary<string, object> cand = _cand as Dictionary<string, object>;
-                CandAtom cand_ = new CandAtom();
-                cand_.label = cand["label"].ToString();
-                cand_.chem = cand["chem"].ToString();
+                CandAtom candAtom = new CandAtom();
+                candAtom.label = cand["label"].ToString();
+                candAtom.chem = cand["chem"].ToString();
 
                 if (Exists(cand, "occurs"))
-                    cand_.occurs = Convert.ToInt32(cand["occurs"].ToString(), CultureInfo.InvariantCulture);
-                else cand_.occurs = 100;
-                cands.catoms.Add(cand_);
+                    candAtom.occurs = Convert.ToInt32(cand["occurs"].ToString(), CultureInfo.InvariantCulture);
+                else candAtom.occurs = 100;
+                cands.catoms.Add(candAtom);
             }
             return cands;
         }
