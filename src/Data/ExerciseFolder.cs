@@ -300,12 +300,12 @@ namespace Data {
             // The special "classroom" folder is fetched by its AliasId and keeps its own name,
             // locale names and position. Only its children and files are replaced by the remote
             // ones.
-            ExerciseFolderProvider.FetchRemoteExerciseGroup(this.Id == "classroom" ? this.AliasId : this.Id, delegate(Exception exception, ExerciseFolder exerciseFolder) {
+            ExerciseFolderProvider.FetchRemoteExerciseGroup(this.Id == JsonDataHandler.CLASSROOM_ID ? this.AliasId : this.Id, delegate(Exception exception, ExerciseFolder exerciseFolder) {
                 // A failed fetch leaves the folder empty, as the Delete above made it.
                 if (exception != null)
                     return;
 
-                if (this.Id != "classroom") {
+                if (this.Id != JsonDataHandler.CLASSROOM_ID) {
                     this.name = exerciseFolder.Name;
                     this.localeName = exerciseFolder.localeName;
                     this.position = exerciseFolder.position;

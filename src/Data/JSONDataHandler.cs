@@ -224,7 +224,7 @@ namespace Data
 		{
 			int requestHash = (nameof(MountFromServer) + DateTime.Now.ToString () + UnityEngine.Random.value.ToString ()).GetHashCode ();
 			string langCode = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
-			var requestDemo = ExerciseFolderProvider.FetchRemoteExerciseGroup (exerciseGroupId,(ex, ef) => {
+			var request = ExerciseFolderProvider.FetchRemoteExerciseGroup (exerciseGroupId,(ex, ef) => {
 				if (ex == null && ef != null) {
 					ExerciseFolder folder = root.FindFolderInFolder (CLASSROOM_ID);
 					if (folder != null) { // classroom already available in tree
@@ -261,7 +261,7 @@ namespace Data
 				}
 			}, false);
 			lock (requestSync) {
-				openRequests.Add (requestHash, requestDemo);
+				openRequests.Add (requestHash, request);
 			}
 		}
 
@@ -294,9 +294,9 @@ namespace Data
 
 			lock (requestSync)
 			{
-				foreach (var fileHash in copyRequestHashes)
+				foreach (var requestHash in copyRequestHashes)
 				{
-					openRequests.Remove (fileHash);
+					openRequests.Remove (requestHash);
 				}
 			}
 		}
@@ -603,8 +603,7 @@ namespace Data
 
 		public ExerciseGroup ExerciseGroupById(string exerciseGroupId)
 		{
-			ExerciseFolder group = FindFolder (exerciseGroupId);
-			return group;
+			return FindFolder (exerciseGroupId);
 		}
 
 		public ExerciseGroup ExerciseGroupByExerciseId(string exerciseId)
@@ -898,9 +897,9 @@ namespace Data
 			return foundEg;
 		}
 
-		private ExerciseFile FindFile(string groupId)
+		private ExerciseFile FindFile(string exerciseId)
 		{
-			return root.FindFile (groupId);
+			return root.FindFile (exerciseId);
 		}
 
 		private void SaveFileTree ()
