@@ -892,7 +892,7 @@ public class GameLogic : MonoBehaviour
         {
             if (ExerciseData.stateIndex < ExerciseData.stepTransformations.Count)
             {
-                return Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[(int)ExerciseData.stateIndex]);
+                return Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[ExerciseData.stateIndex]);
             }
             else
             {
@@ -1015,7 +1015,7 @@ public class GameLogic : MonoBehaviour
             // undone first, then st is reverted as usual.
             if (ExerciseData.stateIndex < ExerciseData.stepTransformations.Count)
             {
-                prevStep = Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[(int)ExerciseData.stateIndex]);
+                prevStep = Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[ExerciseData.stateIndex]);
             }
             else
             {
@@ -1090,7 +1090,7 @@ public class GameLogic : MonoBehaviour
         }
         if (ExerciseData.stateIndex < ExerciseData.stepTransformations.Count)
         {
-            Data.ReactionStepContainer st = ExerciseData.stepTransformations[(int)ExerciseData.stateIndex];
+            Data.ReactionStepContainer st = ExerciseData.stepTransformations[ExerciseData.stateIndex];
             ExerciseData.stateIndex++;
             SaveState();
             uiRoot.sequenceController.SetActiveSequenceIndex(ExerciseData.stateIndex);
@@ -1354,14 +1354,14 @@ public class GameLogic : MonoBehaviour
             return value;
         }, () =>
         {
-            ElectronBond eBond2 = Instantiate(electronBondPrefab);
-            eBond2.gameObject.name = "Electron_Bond_" + bond.Id;
-            eBond2.transform.SetParent(transform);
-            eBond2.transform.localScale = Vector3.one;
-            eBond2.gameLogic = this;
-            eBond2.SetBond(bond, freeElectrons);
-            eBond2.Setup();
-            return eBond2;
+            ElectronBond newElectronBond = Instantiate(electronBondPrefab);
+            newElectronBond.gameObject.name = "Electron_Bond_" + bond.Id;
+            newElectronBond.transform.SetParent(transform);
+            newElectronBond.transform.localScale = Vector3.one;
+            newElectronBond.gameLogic = this;
+            newElectronBond.SetBond(bond, freeElectrons);
+            newElectronBond.Setup();
+            return newElectronBond;
         });
         if (bond.ElectronBond.HasNone)
         {
@@ -1578,12 +1578,12 @@ public class GameLogic : MonoBehaviour
                 if (atomStruct1 == atomStruct2)
                 {
                     Dictionary<IAtom, Vector3> atomPos = state.WorldAtomsPosStruct(atomStruct1);
-                    List<IAtom> atomIds = new List<IAtom>(atomPos.Keys);
-                    for (int j = 0; j < atomIds.Count; j++)
+                    List<IAtom> structAtoms = new List<IAtom>(atomPos.Keys);
+                    for (int j = 0; j < structAtoms.Count; j++)
                     {
-                        IAtom atomId = atomIds[j];
-                        Vector3 sideTrans = sideFunc(atomPos[atomId]) * side;
-                        state.UpdateAtomWorldPos(atomId, atomPos[atomId] + sideTrans);
+                        IAtom atom = structAtoms[j];
+                        Vector3 sideTrans = sideFunc(atomPos[atom]) * side;
+                        state.UpdateAtomWorldPos(atom, atomPos[atom] + sideTrans);
                     }
                     structPos.Remove(atomStruct1);
                 }
@@ -1749,12 +1749,12 @@ public class GameLogic : MonoBehaviour
             if (atomStruct1 == atomStruct2)
             {
                 Dictionary<IAtom, Vector3> atomPos = state.WorldAtomsPosStruct(atomStruct1);
-                List<IAtom> atomIds = new List<IAtom>(atomPos.Keys);
-                for (int j = 0; j < atomIds.Count; j++)
+                List<IAtom> structAtoms = new List<IAtom>(atomPos.Keys);
+                for (int j = 0; j < structAtoms.Count; j++)
                 {
-                    IAtom atomId = atomIds[j];
-                    Vector3 sideTrans = sideFunc(atomPos[atomId]) * side;
-                    state.UpdateAtomWorldPos(atomId, atomPos[atomId] - sideTrans);
+                    IAtom atom = structAtoms[j];
+                    Vector3 sideTrans = sideFunc(atomPos[atom]) * side;
+                    state.UpdateAtomWorldPos(atom, atomPos[atom] - sideTrans);
                 }
                 structPos.Remove(atomStruct1);
             }
@@ -1787,7 +1787,7 @@ public class GameLogic : MonoBehaviour
             Option<Data.ReactionStepContainer> cStep;
             if (ExerciseData.stateIndex < ExerciseData.stepTransformations.Count)
             {
-                cStep = Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[(int)ExerciseData.stateIndex]);
+                cStep = Option<Data.ReactionStepContainer>.Some(ExerciseData.stepTransformations[ExerciseData.stateIndex]);
             } else
             {
                 cStep = Option<Data.ReactionStepContainer>.None;

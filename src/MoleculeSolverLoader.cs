@@ -244,7 +244,7 @@ public class MoleculeSolverLoader : MonoBehaviour
                 color = gameLogic.Styles[bond.label].color;
             }
 
-            LinearBond newBond = Instantiate(singleBondPrefab) as LinearBond;
+            LinearBond newBond = Instantiate(singleBondPrefab);
             newBond.gameObject.name = "Bond_" + bond.id;
             newBond.Id = bond.id;
             newBond.transform.SetParent(transform);
@@ -307,7 +307,7 @@ public class MoleculeSolverLoader : MonoBehaviour
     /// </summary>
     public void CreateAtom(AtomDescriptor descriptor)
     {
-        Atom atom = Instantiate(atomPrefab) as Atom;
+        Atom atom = Instantiate(atomPrefab);
         atom.gameObject.name = "Atom_" + descriptor.id;
         atom.transform.SetParent(transform);
 
@@ -334,7 +334,7 @@ public class MoleculeSolverLoader : MonoBehaviour
     /// </summary>
     public void CreateAtom(AtomCandidateDescriptor descriptor, Sink sink)
     {
-        Atom atom = Instantiate(atomPrefab) as Atom;
+        Atom atom = Instantiate(atomPrefab);
         atom.gameObject.name = "Atom_" + descriptor.id;
         atom.transform.SetParent(transform);
 
@@ -361,7 +361,7 @@ public class MoleculeSolverLoader : MonoBehaviour
 
     public Sink CreateSink(AtomDescriptor descriptor)
     {
-        Sink sink = Instantiate(sinkPrefab) as Sink;
+        Sink sink = Instantiate(sinkPrefab);
         sink.gameObject.name = "Sink_" + descriptor.id;
         sink.transform.SetParent(transform);
         // Slots are drawn at 70% size so they read as distinct from filled atoms.
@@ -378,7 +378,7 @@ public class MoleculeSolverLoader : MonoBehaviour
 
     public void CreateObject3D(Object3DDescriptor object3D)
     {
-        CloudMeshCollider cloudSimple = Instantiate(object3DPrefab) as CloudMeshCollider;
+        CloudMeshCollider cloudSimple = Instantiate(object3DPrefab);
         cloudSimple.transform.SetParent(transform);
         cloudSimple.transform.localScale = Vector3.one;
         cloudSimple.SetMesh(object3D);
@@ -386,7 +386,7 @@ public class MoleculeSolverLoader : MonoBehaviour
 
     public void CreateElectron(Object3DDescriptor electronDescriptor)
     {
-        LegacyElectron electron = Instantiate(electronPrefab) as LegacyElectron;
+        LegacyElectron electron = Instantiate(electronPrefab);
         electron.transform.SetParent(transform);
         electron.transform.localScale = Vector3.one;
         electron.transform.localPosition = electronDescriptor.position;
