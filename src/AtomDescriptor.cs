@@ -100,7 +100,7 @@ public class AtomDescriptor
     {
         get
         {
-            return new Vector3((float)wasAtom.pos.x, (float)wasAtom.pos.y, (float)wasAtom.pos.z);
+            return new Vector3(wasAtom.pos.x, wasAtom.pos.y, wasAtom.pos.z);
         }
         set
         {

@@ -124,16 +124,16 @@ public class DescriptionPanel : MonoBehaviour
                 }
 
                 // Each set adds one more fun-fact block, and earlier blocks are kept.
-                Text unexpected = Text.Instantiate(descriptionTextPrefab);
-                unexpected.text = d;
-                unexpected.transform.parent = descriptionContainer.transform;
+                Text funfactText = Text.Instantiate(descriptionTextPrefab);
+                funfactText.text = d;
+                funfactText.transform.parent = descriptionContainer.transform;
 
-                funfactObjects.Add(unexpected.gameObject);
+                funfactObjects.Add(funfactText.gameObject);
 
-                unexpected.transform.localScale = new Vector3(1, 1, 1);
-                Vector3 oldPos = unexpected.transform.localPosition;
+                funfactText.transform.localScale = new Vector3(1, 1, 1);
+                Vector3 oldPos = funfactText.transform.localPosition;
                 // Z is set to 0 after reparenting so the element sits flat in the canvas.
-                unexpected.transform.localPosition = new Vector3(oldPos.x, oldPos.y, 0);
+                funfactText.transform.localPosition = new Vector3(oldPos.x, oldPos.y, 0);
             });
         }
     }
@@ -220,9 +220,9 @@ public class DescriptionPanel : MonoBehaviour
                         // so the image size follows the panel width.
                         image.sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0), Screen.width / containerRec.rect.width * 75);
 
-                        foreach(LayoutElement ae in image.GetComponents<LayoutElement>())
+                        foreach(LayoutElement layoutElement in image.GetComponents<LayoutElement>())
                         {
-                            ae.preferredWidth = containerRec.rect.width;
+                            layoutElement.preferredWidth = containerRec.rect.width;
                         }
 
                         image.transform.parent = descriptionContainer.transform;

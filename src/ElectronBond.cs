@@ -190,10 +190,10 @@ public class ElectronBond : MonoBehaviour
 
     private int getNumElectrons(bool atom1)
     {
-        int num = 0;
-        num += (atom1 ? A1E1 : A2E1).IsFull ? 1 : 0;
-        num += (atom1 ? A1E2 : A2E2).IsFull ? 1 : 0;
-        num += (atom1 ? A1E3 : A2E3).IsFull ? 1 : 0;
-        return num;
+        int count = 0;
+        count += (atom1 ? A1E1 : A2E1).IsFull ? 1 : 0;
+        count += (atom1 ? A1E2 : A2E2).IsFull ? 1 : 0;
+        count += (atom1 ? A1E3 : A2E3).IsFull ? 1 : 0;
+        return count;
     }
 }

@@ -49,8 +49,7 @@ public class PositionAnimator : MonoBehaviour
             // animSpeed is the duration in seconds. A value of 0.5 at 60 fps takes about 30
             // frames.
             timer += Time.deltaTime / animSpeed;
-            var p = Vector3.Lerp(startPos, pos, timer);
-            transform.position = p;
+            transform.position = Vector3.Lerp(startPos, pos, timer);
             yield return null;
         }
 
